@@ -117,7 +117,7 @@ namespace DigitalColoring
 
             Debug.Log(jsonData[0][0] + ":" + i);
             //从后往前
-            for (int j = i-1; j > 0; --j)
+            for (int j = i-1; j >= 0; --j)
             {
                 JsonData item = jsonData["TextureItems"][j];
 

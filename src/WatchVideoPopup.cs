@@ -25,7 +25,7 @@ public class WatchVideoPopup : MonoBehaviour
     public void WatchVideo()
     {
         // The string names the reward the ad grants.
-        GlobalControl.Instance.ShowRewardVideo("UnLockTextureItem"); // “观看视频”调用“播放激励广告视频”
+        GlobalControl.Instance.ShowRewardVideo(ShowRewardVideoEventsName.UnLockTextureItem); // “观看视频”调用“播放激励广告视频”
     }
 
     public void CloseButtonClick()
