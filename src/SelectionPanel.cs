@@ -1817,6 +1817,15 @@ namespace DigitalColoring
 
         private void ShowSignInPanel()
         {
+            bool isSignIn = GlobalControl.Instance.IsSignIn(out int signInTimes);
+            panel_SignIn.gameObject.SetActive(true);
+            panel_SignIn.Find("text_signInDays").GetComponent<Text>().text = $"(已签到{(signInTimes > 5 ? 5 : signInTimes)}/5天)";
+            foreach (Transform item in panel_SignIn_Content)
+            {
+                item.Find("done").gameObject.SetActive(item.GetSiblingIndex() == Mathf.Min(signInTimes, panel_SignIn_Content.childCount) - 1);
+            }
+            panel_SignIn.Find("btn_DoubleReceipt").GetComponent<Button>().interactable = !isSignIn;
+            panel_SignIn.Find("btn_Receive").GetComponent<Button>().interactable = !isSignIn;
         }
 
         private void SignIn(bool isDouble)
