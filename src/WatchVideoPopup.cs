@@ -24,7 +24,7 @@ public class WatchVideoPopup : MonoBehaviour
 
     public void WatchVideo()
     {
-        // The string names the reward the ad grants.
+        // The enum value names the reward the ad grants.
         GlobalControl.Instance.ShowRewardVideo(ShowRewardVideoEventsName.UnLockTextureItem); // “观看视频”调用“播放激励广告视频”
     }
 
