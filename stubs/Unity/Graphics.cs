@@ -235,14 +235,16 @@ namespace UnityEngine
         public void Pause() => isPlaying = false;
     }
 
-    /// <summary>Java calls do nothing off Android (the platform is never Android here).</summary>
+    /// <summary>Java calls do nothing off Android (the platform is never Android here): a Java object
+    /// read from a field is a blank one, and each void call is recorded (Calls) so tests can see it.</summary>
     public class AndroidJavaObject : IDisposable
     {
+        public static readonly List<string> Calls = new List<string>();
         public AndroidJavaObject(string className, params object[] args) { }
-        public T Get<T>(string field) => default;
-        public T GetStatic<T>(string field) => default;
+        public T Get<T>(string field) => GetStatic<T>(field);
+        public T GetStatic<T>(string field) => typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(field) : default;
         public T Call<T>(string method, params object[] args) => default;
-        public void Call(string method, params object[] args) { }
+        public void Call(string method, params object[] args) => Calls.Add(method);
         public T CallStatic<T>(string method, params object[] args) => default;
         public void CallStatic(string method, params object[] args) { }
         public void Dispose() { }

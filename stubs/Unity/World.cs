@@ -65,7 +65,7 @@ namespace UnityEngine
         {
             roots.Clear(); awoken.Clear(); started.Clear(); coroutines.Clear();
             Time.time = 0; Time.frameCount = 0; QuitRequested = false;
-            Input.Reset(); PlayerPrefs.Reload(); Resources.Clear(); Camera.main_ = null;
+            Input.Reset(); PlayerPrefs.Reload(); Resources.Clear(); Camera.main_ = null; AndroidJavaObject.Calls.Clear();
         }
 
         public static IEnumerable<GameObject> Roots => roots.ToList();
