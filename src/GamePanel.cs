@@ -985,7 +985,7 @@ namespace DigitalColoring
                         AutoColorBtn();
 
                         //较长震动
-                        if (!Setting_panel.Vibration)
+                        if (Setting_panel.Vibration)
                             Setting_panel.VibrationLong();
                     }
 
