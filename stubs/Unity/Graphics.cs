@@ -1,6 +1,7 @@
 // Stand-in of the Unity engine: textures (RGBA pixels, row 0 at the bottom; PNG/JPEG through
 // StbImageSharp/StbImageWriteSharp), sprites, meshes, mesh colliders and raycasts, the camera, and
-// the media and device components that only record their state. No renderer.
+// the media and device components that record their state (an Animator also sends its clips'
+// animation events named in prefab files). No renderer.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -211,9 +212,15 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
+        /// <summary>A clip's animation events, "state=Method" (set in prefab files): playing the state sends Method to the object.</summary>
+        public string[] events = new string[0];
         public string CurrentState { get; private set; }
-        public void Play(string stateName) { CurrentState = stateName; }
-        public void Play(string stateName, int layer, float normalizedTime = 0) { CurrentState = stateName; }
+        public void Play(string stateName)
+        {
+            CurrentState = stateName;
+            foreach (var e in events) if (e.StartsWith(stateName + "=")) gameObject.SendMessage(e.Substring(stateName.Length + 1));
+        }
+        public void Play(string stateName, int layer, float normalizedTime = 0) => Play(stateName);
     }
 
     public class ParticleSystem : Component
