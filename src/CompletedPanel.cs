@@ -253,7 +253,7 @@ namespace DigitalColoring
             {
                 // The coloring buffer starts all zero and is filled part by part from history. Its
                 // length must match the width * height * 4 that LoadRawTextureData expects for
-                // ARGB32.
+                // RGBA32.
                 pixels_coloring = new byte[curTextureItem.textureInfo.TexWidth * curTextureItem.textureInfo.TexHeight * 4];
                 panel_normal_picture.Find("mask/rawImg_lineDraft").gameObject.SetActive(true);
                 string localFilePath_lineDraft = string.Format("Album/{0}/LineDraft/{1}", curTextureItem.textureInfoFolderName, curTextureItem.textureInfoName);
@@ -273,14 +273,14 @@ namespace DigitalColoring
                 {
                     panel_normal_picture.Find("mask/rawImg_coloring").gameObject.SetActive(true);
                     panel_normal_picture.Find("mask/rawImg_colorfulColoring").gameObject.SetActive(false);
-                    panel_normal_picture.Find("mask/rawImg_coloring").GetComponent<RawImage>().texture = new Texture2D(curTextureItem.textureInfo.TexWidth, curTextureItem.textureInfo.TexHeight, TextureFormat.ARGB32, false);
+                    panel_normal_picture.Find("mask/rawImg_coloring").GetComponent<RawImage>().texture = new Texture2D(curTextureItem.textureInfo.TexWidth, curTextureItem.textureInfo.TexHeight, TextureFormat.RGBA32, false);
                 }
                 else
                 {
                     panel_normal_picture.Find("mask/rawImg_coloring").gameObject.SetActive(false);
                     panel_normal_picture.Find("mask/rawImg_colorfulColoring").gameObject.SetActive(true);
                     panel_normal_picture.Find("mask/rawImg_colorfulColoring").GetComponent<Mask>().enabled = true;
-                    panel_normal_picture.Find("mask/rawImg_colorfulColoring").GetComponent<RawImage>().texture = new Texture2D(curTextureItem.textureInfo.TexWidth, curTextureItem.textureInfo.TexHeight, TextureFormat.ARGB32, false);
+                    panel_normal_picture.Find("mask/rawImg_colorfulColoring").GetComponent<RawImage>().texture = new Texture2D(curTextureItem.textureInfo.TexWidth, curTextureItem.textureInfo.TexHeight, TextureFormat.RGBA32, false);
                     // LoadImage resizes the texture to the PNG's own size, so 1024 x 1024 here is
                     // only a starting size.
                     Texture2D tex = new Texture2D(1024, 1024, TextureFormat.ARGB32, false);
@@ -339,7 +339,7 @@ namespace DigitalColoring
             // Any mismatch between the saved coloring history and the current part list means the
             // record is repaired and saved again once the replay finishes. A count compare is
             // enough to trigger it, so equal counts holding different IDs are never repaired.
-            bool isResave = !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
+            isResave = !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
             if (isResave)
             {
                 // When history is shorter, every missing part ID is appended, so the replay fills
@@ -466,6 +466,8 @@ namespace DigitalColoring
         }
 
         private bool isDisplayed;
+        // Set by the replay's repair, so a replay stopped part-way still saves what it repaired.
+        private bool isResave;
         /// <summary>
         /// Finishes a running replay at once: it stops the coroutine, then applies every remaining
         /// part in one pass and resaves. The flag check makes a second call, or a call after a
@@ -483,7 +485,7 @@ namespace DigitalColoring
                 DisplayProcessCoroutine = null;
             }
 
-            bool isResave = !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
+            isResave |= !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
             if (isResave)
             {
                 if (curTextureItem.HistoricalObj.List_HistoricalColoring.Count < curTextureItem.textureInfo.PartsList.Count)
