@@ -339,7 +339,7 @@ namespace DigitalColoring
             // Any mismatch between the saved coloring history and the current part list means the
             // record is repaired and saved again once the replay finishes. A count compare is
             // enough to trigger it, so equal counts holding different IDs are never repaired.
-            isResave = !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
+            bool isResave = !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
             if (isResave)
             {
                 // When history is shorter, every missing part ID is appended, so the replay fills
@@ -466,8 +466,6 @@ namespace DigitalColoring
         }
 
         private bool isDisplayed;
-        // Set by the replay's repair, so a replay stopped part-way still saves what it repaired.
-        private bool isResave;
         /// <summary>
         /// Finishes a running replay at once: it stops the coroutine, then applies every remaining
         /// part in one pass and resaves. The flag check makes a second call, or a call after a
@@ -485,7 +483,7 @@ namespace DigitalColoring
                 DisplayProcessCoroutine = null;
             }
 
-            isResave |= !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
+            bool isResave = !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
             if (isResave)
             {
                 if (curTextureItem.HistoricalObj.List_HistoricalColoring.Count < curTextureItem.textureInfo.PartsList.Count)

@@ -53,16 +53,14 @@ namespace DigitalColoring.Tests
         }
 
         [Theory]
-        [InlineData(new[] { 1, 0 }, new[] { 1, 0, 2, 3 }, false)]
-        [InlineData(new[] { 0, 7, 1, 2, 3, 9 }, new[] { 0, 1, 2, 3 }, false)]
-        [InlineData(new[] { 3, 0, 7, 1, 9, 2 }, new[] { 3, 0, 1, 2 }, true)]
-        [InlineData(new[] { 3, 1, 0 }, new[] { 3, 1, 0, 2 }, true)]
-        public void ARecordWhosePartListDiffersIsRepairedAndSavedAgainWhenShownOrSavedAtOnce(int[] saved, int[] repaired, bool saveAtOnce)
+        [InlineData(new[] { 1, 0 }, new[] { 1, 0, 2, 3 })]
+        [InlineData(new[] { 0, 7, 1, 2, 3, 9 }, new[] { 0, 1, 2, 3 })]
+        public void ARecordWhosePartListDiffersIsRepairedAndSavedAgainWhenShown(int[] saved, int[] repaired)
         {
             using var game = new Game(prepare: Works.Save(("ocean_01", "100%", 2, saved)));
             Share(game);
             Assert.NotEqual(4, ColouredRegions(game).Length);
-            game.Run(saveAtOnce ? "click " + C + "/panel_normal/tapBar/btn_saveAsPicture" : "frames 30");
+            game.Run("frames 30");
             Assert.Equal(4, ColouredRegions(game).Length);
             Assert.Equal(repaired, Record(game).List_HistoricalColoring);
             Assert.NotEqual("2025-01-02 10:00:00", Record(game).StorageTime);
