@@ -61,7 +61,8 @@ namespace UnityEngine
             for (int i = 0; i < n && !World.QuitRequested; i++) World.Frame();
         }
 
-        /// <summary>The object at a scene path from a root ("Canvas/SelectionPanel(Clone)/..."), or null; creates nothing.</summary>
+        /// <summary>The object at a scene path from a root ("Canvas/SelectionPanel(Clone)/..."), or null; creates nothing.
+        /// A part NAME#N is the N-th (from 0) child of that name in sibling order, else the first active one is taken.</summary>
         public static GameObject Find(string path)
         {
             string[] parts = path.Split('/');
@@ -71,7 +72,11 @@ namespace UnityEngine
                 Transform cur = root.transform;
                 foreach (var p in parts.Skip(1))
                 {
-                    cur = cur.children.Where(c => c.gameObject.name == p).OrderBy(c => c.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault();
+                    int hash = p.LastIndexOf('#');
+                    if (hash > 0 && int.TryParse(p.Substring(hash + 1), out int n))
+                        cur = cur.children.Where(c => c.gameObject.name == p.Substring(0, hash)).ElementAtOrDefault(n);
+                    else
+                        cur = cur.children.Where(c => c.gameObject.name == p).OrderBy(c => c.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault();
                     if (cur == null) break;
                 }
                 if (cur != null) return cur.gameObject;
