@@ -204,8 +204,6 @@ namespace UnityEngine
         }
         public void StopCoroutine(Coroutine c) { if (c != null) c.stopped = true; }
         public void StopCoroutine(string methodName) => World.StopByName(this, methodName);
-        public void StopAllCoroutines() => World.StopAll(this);
-        public static void print(object o) => Debug.Log(o);
     }
 
     public class Transform : Component, IEnumerable
@@ -224,7 +222,6 @@ namespace UnityEngine
         public int GetSiblingIndex() => parent_ == null ? World.roots.IndexOf(gameObject) : parent_.children.IndexOf(this);
         public void SetAsLastSibling() { if (parent_ != null) { parent_.children.Remove(this); parent_.children.Add(this); } }
         public void SetAsFirstSibling() { if (parent_ != null) { parent_.children.Remove(this); parent_.children.Insert(0, this); } }
-        public void SetSiblingIndex(int i) { if (parent_ != null) { parent_.children.Remove(this); parent_.children.Insert(Math.Min(i, parent_.children.Count), this); } }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -273,7 +270,6 @@ namespace UnityEngine
             get => parent_ == null ? LocalPos : parent_.TransformPoint(LocalPos);
             set => LocalPos = parent_ == null ? value : parent_.InverseTransformPoint(value);
         }
-        public Vector3 lossyScale => parent_ == null ? localScale : Vector3.Scale(parent_.lossyScale, localScale);
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = LocalPos + Vector3.Scale(localScale, p);
@@ -286,7 +282,6 @@ namespace UnityEngine
             return new Vector3(Div(d.x, localScale.x), Div(d.y, localScale.y), Div(d.z, localScale.z));
         }
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
-        public Vector3 eulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value.x, value.y, value.z); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value.x, value.y, value.z); }
         public Quaternion rotation { get => localRotation; set => localRotation = value; }
         public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler.x, euler.y, euler.z);
@@ -324,13 +319,6 @@ namespace UnityEngine
             get { Vector2 a = AnchorPoint + anchoredPosition; return new Vector3(a.x, a.y, z); }
             set { anchoredPosition = (Vector2)value - AnchorPoint; z = value.z; }
         }
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            Vector2 ps = ParentSize;
-            if (axis == Axis.Horizontal) sizeDelta.x = size - ps.x * (anchorMax.x - anchorMin.x);
-            else sizeDelta.y = size - ps.y * (anchorMax.y - anchorMin.y);
-        }
-        public enum Axis { Horizontal, Vertical }
         public void GetLocalCorners(Vector3[] corners)
         {
             Rect r = rect;
@@ -351,7 +339,5 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(screenPoint);
             return true;
         }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
-            => rect.rect.Contains(rect.InverseTransformPoint(screenPoint));
     }
 }

@@ -9,16 +9,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture : Object
     {
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
-        public FilterMode filterMode;
-        public TextureWrapMode wrapMode;
     }
 
     public class Texture2D : Texture
@@ -53,7 +49,7 @@ namespace UnityEngine
 
         public void LoadRawTextureData(byte[] data)
         {
-            int bpp = format == TextureFormat.RGB24 ? 3 : format == TextureFormat.Alpha8 ? 1 : 4;
+            int bpp = format == TextureFormat.RGB24 ? 3 : 4;
             for (int i = 0; i < pixels.Length && (i + 1) * bpp <= data.Length; i++)
             {
                 int s = i * bpp;
@@ -61,16 +57,12 @@ namespace UnityEngine
                 {
                     TextureFormat.ARGB32 => new Color32(data[s + 1], data[s + 2], data[s + 3], data[s]),
                     TextureFormat.RGB24 => new Color32(data[s], data[s + 1], data[s + 2], 255),
-                    TextureFormat.Alpha8 => new Color32(0, 0, 0, data[s]),
                     _ => new Color32(data[s], data[s + 1], data[s + 2], data[s + 3]),
                 };
             }
         }
 
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();
-        public Color[] GetPixels() => pixels.Select(p => (Color)p).ToArray();
-        public void SetPixels32(Color32[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-        public void SetPixels(Color[] colors) { for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i]; }
         public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
         public Color GetPixelBilinear(float u, float v)
@@ -82,7 +74,6 @@ namespace UnityEngine
             return Color.Lerp(Color.Lerp(c00, c10, tx), Color.Lerp(c01, c11, tx), ty);
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
 
         /// <summary>There is no renderer: the screen reads as an opaque white area.</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -129,7 +120,6 @@ namespace UnityEngine
         public Mesh mesh { get => mesh_ ??= new Mesh(); set => mesh_ = value; }
         public Mesh sharedMesh { get => mesh; set => mesh = value; }
     }
-    public class MeshRenderer : Component { }
 
     public class Collider : Component { public bool enabled = true; }
     public class MeshCollider : Collider
@@ -204,10 +194,8 @@ namespace UnityEngine
         /// <summary>A ray along +z through the screen point.</summary>
         public Ray ScreenPointToRay(Vector3 p) => new Ray(new Vector3(p.x, p.y, -100000f), Vector3.forward);
         public Vector3 WorldToScreenPoint(Vector3 w) => w;
-        public Vector3 ScreenToWorldPoint(Vector3 p) => p;
     }
 
-    public class Canvas : Behaviour { public int sortingOrder; public bool overrideSorting; }
     public class CanvasGroup : Behaviour { public float alpha = 1; public bool blocksRaycasts = true; public bool interactable = true; }
 
     public class Animator : Behaviour
@@ -234,7 +222,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool loop, mute, playOnAwake;
+        public bool loop;
         public float volume = 1;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = clip != null;

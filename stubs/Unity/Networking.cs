@@ -7,10 +7,7 @@ using System.Text;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class DownloadHandler
     {
@@ -39,7 +36,6 @@ namespace UnityEngine.Networking
         public bool isNetworkError { get; private set; }
         public bool isDone { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest { url = uri };
 
@@ -67,12 +63,12 @@ namespace UnityEngine.Networking
             }
             if (!isNetworkError)
             {
-                if (File.Exists(path)) { downloadHandler.data = File.ReadAllBytes(path); responseCode = 200; }
+                if (File.Exists(path)) { downloadHandler.data = File.ReadAllBytes(path); }
                 else if (url.StartsWith("file://")) { isNetworkError = true; error = "Cannot connect to destination host"; }
-                else { isHttpError = true; responseCode = 404; error = "HTTP/1.1 404 Not Found"; downloadHandler.data = new byte[0]; }
+                else { isHttpError = true; error = "HTTP/1.1 404 Not Found"; downloadHandler.data = new byte[0]; }
             }
             isDone = true;
-            return new UnityWebRequestAsyncOperation { webRequest = this };
+            return new UnityWebRequestAsyncOperation();
         }
 
         public void Dispose() { }

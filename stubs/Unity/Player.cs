@@ -110,8 +110,8 @@ namespace UnityEngine
             }
         }
 
-        static PointerEventData Pointer(GameObject target, int id, Vector2 pos, Vector2 press, Vector2 delta)
-            => new PointerEventData(null) { pointerId = id, position = pos, pressPosition = press, delta = delta, pointerCurrentRaycast = new RaycastResult { gameObject = target, screenPosition = pos }, pointerPressRaycast = new RaycastResult { gameObject = target, screenPosition = press } };
+        static PointerEventData Pointer(GameObject target, int id, Vector2 pos, Vector2 delta)
+            => new PointerEventData(null) { pointerId = id, position = pos, delta = delta, pointerCurrentRaycast = new RaycastResult { gameObject = target } };
 
         static void Touches(params Touch[] ts) { Input.touches.Clear(); Input.touches.AddRange(ts); }
 
@@ -119,11 +119,10 @@ namespace UnityEngine
         {
             Input.mousePosition = p;
             Touches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Began });
-            Send<IPointerDownHandler>(target, h => h.OnPointerDown(Pointer(target, 0, p, p, Vector2.zero)));
+            Send<IPointerDownHandler>(target, h => h.OnPointerDown(Pointer(target, 0, p, Vector2.zero)));
             Frames(1);
             Touches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Ended });
-            Send<IPointerUpHandler>(target, h => h.OnPointerUp(Pointer(target, 0, p, p, Vector2.zero)));
-            Send<IPointerClickHandler>(target, h => h.OnPointerClick(Pointer(target, 0, p, p, Vector2.zero)));
+            Send<IPointerUpHandler>(target, h => h.OnPointerUp(Pointer(target, 0, p, Vector2.zero)));
             Frames(1);
             Touches();
         }
@@ -134,21 +133,21 @@ namespace UnityEngine
         {
             Input.mousePosition = from;
             Touches(new Touch { fingerId = 0, position = from, phase = TouchPhase.Began });
-            Send<IPointerDownHandler>(target, h => h.OnPointerDown(Pointer(target, 0, from, from, Vector2.zero)));
+            Send<IPointerDownHandler>(target, h => h.OnPointerDown(Pointer(target, 0, from, Vector2.zero)));
             Vector2 last = from;
             for (int i = 1; i <= Steps; i++)
             {
                 Vector2 p = Vector2.Lerp(from, to, i / (float)Steps), d = p - last;
                 Input.mousePosition = p;
                 Touches(new Touch { fingerId = 0, position = p, deltaPosition = d, phase = TouchPhase.Moved });
-                if (i == 1) Send<IBeginDragHandler>(target, h => h.OnBeginDrag(Pointer(target, 0, p, from, d)));
-                Send<IDragHandler>(target, h => h.OnDrag(Pointer(target, 0, p, from, d)));
+                if (i == 1) Send<IBeginDragHandler>(target, h => h.OnBeginDrag(Pointer(target, 0, p, d)));
+                Send<IDragHandler>(target, h => h.OnDrag(Pointer(target, 0, p, d)));
                 Frames(1);
                 last = p;
             }
             Touches(new Touch { fingerId = 0, position = to, phase = TouchPhase.Ended });
-            Send<IEndDragHandler>(target, h => h.OnEndDrag(Pointer(target, 0, to, from, Vector2.zero)));
-            Send<IPointerUpHandler>(target, h => h.OnPointerUp(Pointer(target, 0, to, from, Vector2.zero)));
+            Send<IEndDragHandler>(target, h => h.OnEndDrag(Pointer(target, 0, to, Vector2.zero)));
+            Send<IPointerUpHandler>(target, h => h.OnPointerUp(Pointer(target, 0, to, Vector2.zero)));
             Frames(1);
             Touches();
         }
@@ -157,9 +156,9 @@ namespace UnityEngine
         {
             Vector2 dir = (b - a).normalized * (distance / 2 / Steps);
             Touches(new Touch { fingerId = 0, position = a, phase = TouchPhase.Began });
-            Send<IPointerDownHandler>(target, h => h.OnPointerDown(Pointer(target, 0, a, a, Vector2.zero)));
+            Send<IPointerDownHandler>(target, h => h.OnPointerDown(Pointer(target, 0, a, Vector2.zero)));
             Touches(new Touch { fingerId = 0, position = a, phase = TouchPhase.Stationary }, new Touch { fingerId = 1, position = b, phase = TouchPhase.Began });
-            Send<IPointerDownHandler>(target, h => h.OnPointerDown(Pointer(target, 1, b, b, Vector2.zero)));
+            Send<IPointerDownHandler>(target, h => h.OnPointerDown(Pointer(target, 1, b, Vector2.zero)));
             Vector2 pa = a, pb = b;
             for (int i = 0; i < Steps; i++)
             {
@@ -168,8 +167,8 @@ namespace UnityEngine
                 Frames(1);
             }
             Touches(new Touch { fingerId = 0, position = pa, phase = TouchPhase.Ended }, new Touch { fingerId = 1, position = pb, phase = TouchPhase.Ended });
-            Send<IPointerUpHandler>(target, h => h.OnPointerUp(Pointer(target, 1, pb, b, Vector2.zero)));
-            Send<IPointerUpHandler>(target, h => h.OnPointerUp(Pointer(target, 0, pa, a, Vector2.zero)));
+            Send<IPointerUpHandler>(target, h => h.OnPointerUp(Pointer(target, 1, pb, Vector2.zero)));
+            Send<IPointerUpHandler>(target, h => h.OnPointerUp(Pointer(target, 0, pa, Vector2.zero)));
             Frames(1);
             Touches();
         }

@@ -37,7 +37,6 @@ namespace UnityEngine
         }
         public static string identifier => Environment.GetEnvironmentVariable("APPLICATION_IDENTIFIER") ?? string.Empty;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
         public static void Quit() => World.QuitRequested = true;
     }
 
@@ -85,13 +84,9 @@ namespace UnityEngine
         }
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void SetInt(string key, int v) => Set(key, v);
-        public static void SetFloat(string key, float v) => Set(key, v);
         public static void SetString(string key, string v) => Set(key, v);
         public static int GetInt(string key, int d = 0) => Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (int)e.GetDouble() : d;
-        public static float GetFloat(string key, float d = 0) => Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (float)e.GetDouble() : d;
         public static string GetString(string key, string d = "") => Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() : d;
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Set("__", 0); Values.Remove("__"); }
-        public static void Save() { }
     }
 
     /// <summary>Binds a new behaviour's serialized single references that are null to the child named like the field.</summary>

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public abstract class UnityEventBase { }
     public class UnityEvent : UnityEventBase
@@ -18,33 +17,23 @@ namespace UnityEngine.Events
         public int ListenerCount => listeners.Count;
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> a) => listeners.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => listeners.Remove(a);
-        public void RemoveAllListeners() => listeners.Clear();
-        public void Invoke(T0 v) { foreach (var l in listeners.ToArray()) l(v); }
-    }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public class EventSystem : UIBehaviour { public static EventSystem current; }
+    public class EventSystem : UIBehaviour { }
     public class BaseEventData { public BaseEventData(EventSystem es) { } }
-    public struct RaycastResult { public GameObject gameObject; public Vector2 screenPosition; }
+    public struct RaycastResult { public GameObject gameObject; }
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem es) : base(es) { }
         public int pointerId;
-        public Vector2 position, delta, pressPosition;
-        public RaycastResult pointerCurrentRaycast, pointerPressRaycast;
-        public GameObject pointerPress, pointerDrag;
+        public Vector2 position, delta;
+        public RaycastResult pointerCurrentRaycast;
     }
     public interface IEventSystemHandler { }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
@@ -66,33 +55,26 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         public RectTransform rectTransform => (RectTransform)transform;
     }
-    public class MaskableGraphic : Graphic { public bool maskable = true; }
+    public class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite;
-        public Sprite overrideSprite { get => sprite; set => sprite = value; }
         public Type type;
         public float fillAmount = 1;
-        public bool preserveAspect;
-        public void SetNativeSize() { }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture;
-        public Rect uvRect = new Rect(0, 0, 1, 1);
-        public void SetNativeSize() { }
     }
 
     public class Text : MaskableGraphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     /// <summary>Lays its active children left to right, each keeping its width, every frame.</summary>
@@ -123,10 +105,10 @@ namespace UnityEngine.UI
     public class ContentSizeFitter : UIBehaviour
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit, verticalFit;
+        public FitMode horizontalFit;
     }
 
-    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
+    public class Mask : UIBehaviour { }
 
     public class Selectable : UIBehaviour { public bool interactable = true; }
 
@@ -139,12 +121,10 @@ namespace UnityEngine.UI
     /// <summary>Content is the child Viewport/Content, the viewport the child Viewport; drags move the content by the pointer delta on the enabled axis, clamped to its extent.</summary>
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
         RectTransform content_, viewport_;
         public RectTransform content { get => content_ ??= (RectTransform)transform.Find("Viewport/Content"); set => content_ = value; }
         public RectTransform viewport { get => viewport_ ??= (RectTransform)transform.Find("Viewport"); set => viewport_ = value; }
-        public bool horizontal = true, vertical = true, inertia = true;
-        public MovementType movementType = MovementType.Elastic;
+        public bool horizontal = true, vertical = true;
         public Vector2 velocity;
         Vector2 dragStartPointer, dragStartContent;
 
@@ -176,8 +156,6 @@ namespace UnityEngine.UI
         }
         public float horizontalNormalizedPosition { get => Normalized(0); set => SetNormalized(0, value); }
         public float verticalNormalizedPosition { get => Normalized(1); set => SetNormalized(1, value); }
-        public Vector2 normalizedPosition { get => new Vector2(Normalized(0), Normalized(1)); set { SetNormalized(0, value.x); SetNormalized(1, value.y); } }
-        public void StopMovement() => velocity = Vector2.zero;
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {

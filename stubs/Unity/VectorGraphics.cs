@@ -3,7 +3,6 @@
 // FillMesh writes the geometries' colours into the mesh (no caller needs triangles).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -29,7 +28,6 @@ namespace Unity.VectorGraphics
         public struct SceneInfo
         {
             public Scene Scene;
-            public Rect SceneViewport;
         }
 
         public static SceneInfo ImportSVG(TextReader textReader)
@@ -37,8 +35,7 @@ namespace Unity.VectorGraphics
             XDocument doc = XDocument.Load(textReader);
             var root = new SceneNode();
             Read(doc.Root, root, null, null);
-            float w = Num(doc.Root.Attribute("width")?.Value), h = Num(doc.Root.Attribute("height")?.Value);
-            return new SceneInfo { Scene = new Scene { Root = root }, SceneViewport = new Rect(0, 0, w, h) };
+            return new SceneInfo { Scene = new Scene { Root = root } };
         }
 
         static readonly string[] shapes = { "rect", "circle", "ellipse", "path", "polygon", "polyline", "line" };
@@ -78,8 +75,6 @@ namespace Unity.VectorGraphics
             return e.Attribute(name)?.Value;
         }
 
-        static float Num(string s) => s == null ? 0 : float.TryParse(new string(s.TakeWhile(c => char.IsDigit(c) || c == '.').ToArray()), NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : 0;
-
         static Color ParseColor(string s)
         {
             s = s.Trim();
@@ -96,15 +91,13 @@ namespace Unity.VectorGraphics
     {
         public struct TessellationOptions
         {
-            public float StepDistance, MaxCordDeviation, MaxTanAngleDeviation, SamplingStepSize;
+            public float StepDistance, SamplingStepSize;
         }
 
         public class Geometry
         {
             public Color Color;
             public IFill Fill;
-            public Vector2[] Vertices = new Vector2[0];
-            public UInt16[] Indices = new UInt16[0];
         }
 
         public static List<Geometry> TessellateScene(Scene scene, TessellationOptions options)

@@ -19,7 +19,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; } = true;
-        public float progress => isDone ? 1 : 0;
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -38,10 +37,7 @@ namespace UnityEngine
     {
         public static float deltaTime => 1f / 30f;
         public static float time { get; internal set; }
-        public static float unscaledTime => time;
-        public static float realtimeSinceStartup => time;
         public static int frameCount { get; internal set; }
-        public static float timeScale = 1;
     }
 
     public static class Screen
