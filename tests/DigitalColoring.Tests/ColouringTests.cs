@@ -40,14 +40,13 @@ namespace DigitalColoring.Tests
             return game;
         }
 
-        /// <summary>The player's click on an object among same-named siblings (its name made unique meanwhile).</summary>
+        /// <summary>The player's click on an object among same-named siblings (NAME#N path parts).</summary>
         static void Click(Game game, GameObject go)
         {
-            string name = go.name, path = "";
-            go.name = "clicked";
-            for (var t = go.transform; t != null; t = t.parent) path = "/" + t.gameObject.name + path;
+            string path = "";
+            for (var t = go.transform; t != null; t = t.parent)
+                path = "/" + t.gameObject.name + (t.parent == null ? "" : "#" + t.parent.Cast<Transform>().Where(c => c.gameObject.name == t.gameObject.name).ToList().IndexOf(t)) + path;
             game.Run("click " + path.Substring(1));
-            go.name = name;
         }
 
         static void ClickColour(Game game, string id) => Click(game, ColourButtons(game).First(b => b.Find("text_ColorId").GetComponent<Text>().text == id).gameObject);
