@@ -1249,14 +1249,14 @@ namespace DigitalColoring
 
         private void HideHistoricalAlbum()
         {
-            if (list_HistoricalTextureItem_Completed != null)
+            if (isHistoricalAlbumShow && list_HistoricalTextureItem_Completed != null)
             {
                 foreach (TextureItem item in list_HistoricalTextureItem_Completed)
                 {
                     item.TextureItemHide();
                 }
             }
-            if (list_HistoricalTextureItem_Undone != null)
+            if (isHistoricalAlbumShow && list_HistoricalTextureItem_Undone != null)
             {
                 foreach (TextureItem item in list_HistoricalTextureItem_Undone)
                 {

@@ -284,6 +284,22 @@ namespace DigitalColoring.Tests
         }
 
         [Fact]
+        public void OnlyTheHistoryTabReturnsHistoryTilesToThePoolSoAnotherTabKeepsItsPuzzlePieces()
+        {
+            using var game = new Game(prepare: Works.Save(("puzzle1_01", "100%", 1, new[] { 0, 1, 2 })));
+            string piece = Discover + "/Puzzle/scroll_Puzzles/Viewport/Content/item_Puzzle(Clone)/mask/piece0";
+            game.Run("click " + S + "/tapBar_bottom/btn_Discover", "frames 30", "click " + S + "/tapBar_bottom/btn_Discover", "frames 30");
+            Assert.Equal("1024x1024", Texture(game.Find(piece).transform, "mask/rawImg_lineDraft"));
+            Assert.Equal(1, game.Get<Button>(piece).onClick.ListenerCount);
+            game.NoErrors();
+
+            game.Run("click " + S + "/tapBar_bottom/btn_HistoricalAlbum", "frames 30", "click " + Works.History + "/tapBar/btn_showCompletedScroll", "frames 20");
+            Assert.Single(Children(game, Works.History + "/scroll_Completed/Viewport/Content"));
+            game.Run("click " + S + "/tapBar_bottom/btn_Album", "frames 5");
+            Assert.Empty(Children(game, Works.History + "/scroll_Completed/Viewport/Content"));
+        }
+
+        [Fact]
         public void TheActivityPuzzleOpensOnePieceOnATapEachDay()
         {
             using var game = OnDiscover();
