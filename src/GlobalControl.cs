@@ -56,6 +56,7 @@ namespace DigitalColoring
         {
             Instance = this;
             TempUnlockedImages = new List<string>();
+            Setting_panel.Vibration = PlayerPrefs.GetInt("Vibration", 1) == 1;
             audioSource = gameObject.AddComponent<AudioSource>();
             gameObject.AddComponent<UmengManager>();
             Transform canvas = GameObject.Find("Canvas").transform;

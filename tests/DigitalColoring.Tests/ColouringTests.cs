@@ -164,8 +164,7 @@ namespace DigitalColoring.Tests
         [InlineData(false)]
         public void AFinishedColourLeavesTheNextIsChosenAndThePhoneVibratesWhenVibrationIsOn(bool vibration)
         {
-            using var game = Open("garden_01");
-            Setting_panel.Vibration = vibration;
+            using var game = Open("garden_01", vibration ? null : _ => PlayerPrefs.SetInt("Vibration", 0));
             Tap(game, Points("garden_01").Take(2).ToArray());
             var buttons = ColourButtons(game);
             Assert.Equal(new[] { "2", "3" }, buttons.Select(b => b.Find("text_ColorId").GetComponent<Text>().text));
