@@ -299,6 +299,7 @@ namespace DigitalColoring
             {
                 textureItemGameObject.transform.Find("node_lock").gameObject.SetActive(true);
             }
+            textureItemGameObject.transform.Find("node_newIcon").gameObject.SetActive(isShowNewImg);
             // Stop any earlier load so two coroutines never write to the same tile.
             if (textureItemShowCoroutine != null)
             {

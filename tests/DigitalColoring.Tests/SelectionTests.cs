@@ -115,6 +115,26 @@ namespace DigitalColoring.Tests
             game.NoErrors();
         }
 
+        // ocean_02 is flagged isNew; its date is stamped the first time the album lists it.
+        [Theory]
+        [InlineData(0, null, false)]
+        [InlineData(2, 2, false)]
+        [InlineData(2, null, true)]
+        public void ANewPictureShowsItsBadgeOnlyInItsFirstDayAfterTheFirstLaunchDay(int launchedDaysAgo, int? addedDaysAgo, bool badge)
+        {
+            using var game = new Game(prepare: _ =>
+            {
+                PlayerPrefs.SetString("ApplicationFirstLaunchDate", DateTime.Now.AddDays(-launchedDaysAgo).ToString());
+                if (addedDaysAgo is int days) PlayerPrefs.SetString("TextureItemDate_ocean_02", DateTime.Now.AddDays(-days).ToString());
+            });
+            game.Run("click " + S + "/panel_Normal/btn_Scroll/Viewport/Content/btn_SlideToAlbum(Clone)#1", "frames 60");
+            var tiles = Children(game, Albums + "/Viewport/Content/scroll_Children(Clone)#1/Viewport/Content");
+            Assert.Equal(3, tiles.Length);
+            Vector2 ocean02 = GlobalControl.Instance.GetAlbumDict()["Ocean"].Dict_TextureItem["ocean_02"].NormalAlbumAnchoredPosition;
+            Assert.Equal(badge ? new[] { ocean02 } : new Vector2[0], tiles.Where(t => On(t, "node_newIcon")).Select(Pos));
+            game.NoErrors();
+        }
+
         [Fact]
         public void TheSecondRunReadsTheLineDraftsFromTheCacheFolder()
         {
