@@ -41,10 +41,7 @@ namespace UnityEngine
                     case "key": Input.down.Add(a[1] == "escape" ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); Frames(1); break;
                     case "dump": output.Write(Dump(a.Length > 1 ? Find(a[1]) : null)); break;
                     case "click": Click(Need(a[1]), output); break;
-                    case "call":
-                        foreach (var c in Need(a[1]).components.ToList())
-                            c.GetType().GetMethod(a[2], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(c, null);
-                        break;
+                    case "call": Call(Need(a[1]), a[2], output); break;
                     case "tap": Tap(Need(a[1]), new Vector2(F(2), F(3))); break;
                     case "drag": Drag(Need(a[1]), new Vector2(F(2), F(3)), new Vector2(F(4), F(5))); break;
                     case "pinch": Pinch(Need(a[1]), new Vector2(F(2), F(3)), new Vector2(F(4), F(5)), F(6)); break;
@@ -90,6 +87,23 @@ namespace UnityEngine
             for (Transform t = go.transform; t != null; t = t.parent)
                 if (t.gameObject.components.OfType<CanvasGroup>().Any(g => !g.blocksRaycasts || !g.interactable)) return true;
             return false;
+        }
+
+        /// <summary>A button's persistent call: METHOD on each component of the object that has one taking
+        /// no parameter or only a params array (given none).</summary>
+        static void Call(GameObject go, string method, TextWriter output)
+        {
+            bool found = false;
+            foreach (var c in go.components.ToList())
+            {
+                var m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    .Where(x => x.Name == method).Select(x => (x, p: x.GetParameters()))
+                    .FirstOrDefault(x => x.p.Length == 0 || x.p.Length == 1 && x.p[0].IsDefined(typeof(ParamArrayAttribute)));
+                if (m.x == null) continue;
+                found = true;
+                m.x.Invoke(c, m.p.Length == 0 ? null : new object[] { Array.CreateInstance(m.p[0].ParameterType.GetElementType(), 0) });
+            }
+            if (!found) output.WriteLine("no method " + method + " at " + go.name);
         }
 
         static void Click(GameObject go, TextWriter output)

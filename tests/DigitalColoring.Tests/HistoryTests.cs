@@ -44,6 +44,9 @@ namespace DigitalColoring.Tests
             .Where(t => t.gameObject.activeSelf).OrderBy(t => -((RectTransform)t).anchoredPosition.y).ThenBy(t => ((RectTransform)t).anchoredPosition.x)
             .Select(t => t.Find("node_completed").gameObject.activeSelf ? "done" : t.Find("node_coloringProgress/text_coloringProgress").GetComponent<Text>().text).ToArray();
 
+        static string[] Sprites(Game game) => new[] { Game.Selection + "/tapBar_bottom/btn_HistoricalAlbum", Works.History + "/tapBar/btn_showUndoneScroll", Works.History + "/tapBar/btn_showCompletedScroll" }
+            .Select(p => game.Get<Image>(p).sprite.name).ToArray();
+
         [Fact]
         public void HistoryTabListsSavedWorksNewestFirstAndItsPopupSavesAndDeletes()
         {
@@ -54,6 +57,7 @@ namespace DigitalColoring.Tests
             });
             game.Run("click " + Game.Selection + "/tapBar_bottom/btn_HistoricalAlbum", "frames 30");
             Assert.Equal(new[] { "20%", "40%" }, Tiles(game, "scroll_Undone"));
+            Assert.Equal(new[] { "btn_HistoricalAlbum_on", "btn_ShowUndoneScroll_on", "btn_ShowCompletedScroll_off" }, Sprites(game));
             string dump = game.Run("dump " + Works.History);
             Assert.Equal(2, dump.Split("rawImg_lineDraft texture=1024x1024").Length - 1);
             Assert.Contains("rawImg_historicalColoring texture=4x3", dump);
@@ -62,6 +66,7 @@ namespace DigitalColoring.Tests
             game.Run("click " + Works.History + "/tapBar/btn_showCompletedScroll", "frames 20");
             Assert.False(game.Active(Works.History + "/scroll_Undone"));
             Assert.Equal(new[] { "done" }, Tiles(game, "scroll_Completed"));
+            Assert.Equal(new[] { "btn_HistoricalAlbum_on", "btn_ShowUndoneScroll_off", "btn_ShowCompletedScroll_on" }, Sprites(game));
             game.Run("click " + Works.History + "/scroll_Completed/Viewport/Content/item_Texture(Clone)", "frames 3");
             Assert.True(game.Get<Button>(Works.Popup + "/btn_Share").interactable);
             Assert.False(game.Active(Works.Popup + "/btn_Continue"));

@@ -38,6 +38,8 @@ namespace DigitalColoring.Tests
             Assert.Equal(reward, game.Text(Game.Selection + "/tapBar_top/" + bar));
             Assert.Contains(countAfter, game.Text(Tips + "/" + node + "/text_description"));
             Assert.Contains("reward video show", AdsManager.Calls);
+            game.Run("call " + Tips + " Close");
+            Assert.False(game.Active(Tips));
             game.NoErrors();
         }
 
