@@ -393,7 +393,7 @@ namespace DigitalColoring
             int num = 0;
             foreach (var textureItem in this.Dict_PuzzleTextureItem.Values)
             {
-                if (textureItem.HistoricalObj.IsCompleted())
+                if (Historical(textureItem).IsCompleted())
                 {
                     num++;
                 }
@@ -417,7 +417,7 @@ namespace DigitalColoring
             int num = 0;
             foreach (var textureItem in this.Dict_PuzzleTextureItem.Values)
             {
-                if (textureItem.HistoricalObj.IsCompleted())
+                if (Historical(textureItem).IsCompleted())
                 {
                     num++;
                 }
@@ -426,6 +426,17 @@ namespace DigitalColoring
             progress = $"{Mathf.FloorToInt((float)num / (float)this.Dict_PuzzleTextureItem.Count * 100)}%";
 
             return progress.Equals("100%") ? true : false;
+        }
+
+        /// <summary>
+        /// The piece's history. A piece with no record that no show has given one gets a fresh
+        /// HistoricalObject, as TextureItemShowIEnumerator gives it: not done, and played as new.
+        /// </summary>
+        private static HistoricalObject Historical(TextureItem textureItem)
+        {
+            if (textureItem.HistoricalObj == null && !GlobalControl.Instance.IsThereHistory(textureItem.textureInfoName))
+                textureItem.HistoricalObj = new HistoricalObject(textureItem.albumName, textureItem.textureInfoName, textureItem.textureInfoFolderName, textureItem.isLock, textureItem.isPureVector, textureItem.isColorful);
+            return textureItem.HistoricalObj;
         }
 
         /// <summary>
@@ -439,7 +450,7 @@ namespace DigitalColoring
             for (int i = 0; i < List_PuzzleTextureInfoName.Count; i++)
             {
                 TextureItem textureItem = Dict_PuzzleTextureItem[List_PuzzleTextureInfoName[i]];
-                if (!textureItem.HistoricalObj.IsCompleted())
+                if (!Historical(textureItem).IsCompleted())
                 {
                     if (IsActivityPuzzle)
                     {

@@ -90,21 +90,22 @@ namespace DigitalColoring.Tests
         }
 
         [Theory]
-        [InlineData("puzzle1", false, "puzzle1_03")]
-        [InlineData("puzzle1", true, "TipsPanel/node_rewardVideoFailsToLoad_unlockTextureItem")]
-        [InlineData("daily", true, "TipsPanel/node_nextPuzzleOpensTomorrow")]
-        public void ContinueShowsThePuzzleProgressAndNextOpensTheNextOpenPiece(string puzzle, bool pastFirstLaunch, string expected)
+        [InlineData("puzzle1", 4, false, "50%", "puzzle1_03")]
+        [InlineData("puzzle1", 4, true, "50%", "TipsPanel/node_rewardVideoFailsToLoad_unlockTextureItem")]
+        [InlineData("daily", 4, true, "50%", "TipsPanel/node_nextPuzzleOpensTomorrow")]
+        [InlineData("puzzle1", 1, false, "25%", "puzzle1_02")]
+        public void ContinueShowsThePuzzleProgressAndNextOpensTheNextOpenPiece(string puzzle, int records, bool pastFirstLaunch, string progress, string expected)
         {
             string receivedOne = ",\"ActivityPuzzlesData_" + DateTime.Parse("2025-01-01").ToShortDateString() + "-" + DateTime.Parse("2036-01-01").ToShortDateString() + "\":\"" + DateTime.Now + ",True,1\"";
             using var game = new Game(prepare: dp =>
             {
-                Works.Save((puzzle + "_01", "100%", 9, new[] { 0, 1, 2 }), (puzzle + "_02", "100%", 3, new[] { 0, 1, 2 }),
-                    (puzzle + "_03", "33%", 2, new[] { 0 }), (puzzle + "_04", "33%", 1, new[] { 0 }))(dp);
+                Works.Save(new[] { (puzzle + "_01", "100%", 9, new[] { 0, 1, 2 }), (puzzle + "_02", "100%", 3, new[] { 0, 1, 2 }),
+                    (puzzle + "_03", "33%", 2, new[] { 0 }), (puzzle + "_04", "33%", 1, new[] { 0 }) }.Take(records).ToArray())(dp);
                 if (pastFirstLaunch) Works.PastFirstLaunch(dp, receivedOne);
             });
             Share(game);
             game.Run("click " + C + "/panel_normal/tapBar/btn_continue", "frames 10");
-            Assert.Equal("这幅拼图已完成50%", game.Text(C + "/panel_puzzle_undone/Text"));
+            Assert.Equal("这幅拼图已完成" + progress, game.Text(C + "/panel_puzzle_undone/Text"));
             game.Run("click " + C + "/panel_puzzle_undone/tapBar/btn_next", "frames 20");
             if (expected.Contains('/'))
             {
@@ -114,6 +115,7 @@ namespace DigitalColoring.Tests
             else
             {
                 Assert.Equal(expected, ((TextureItem)GlobalControl.Instance.GetCurrentGameTextureItem()).textureInfoName);
+                Assert.Contains(Umeng.Analytics.Calls, c => c.Contains("picture_playGame=" + expected));
                 Assert.Contains("CompletedPanel(Clone) hidden", game.Run("dump Canvas"));
                 Assert.Contains("GamePanel(Clone)\n", game.Run("dump Canvas"));
             }
