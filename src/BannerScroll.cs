@@ -101,7 +101,7 @@ namespace DigitalColoring
             if (isSlide)
             {
                 // 目标值
-                var targetHorizontalPosition = (float)CurrentPage / (content.childCount - 1);//这里获取整个子物体有几个来进行计算
+                var targetHorizontalPosition = content.childCount > 1 ? (float)CurrentPage / (content.childCount - 1) : 0;//这里获取整个子物体有几个来进行计算
 
                 // Moves 10% of the remaining distance each frame, so the approach slows down and
                 // needs the snap below to finish.

@@ -339,7 +339,7 @@ namespace DigitalColoring
             // Any mismatch between the saved coloring history and the current part list means the
             // record is repaired and saved again once the replay finishes. A count compare is
             // enough to trigger it, so equal counts holding different IDs are never repaired.
-            bool isResave = !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
+            isResave = !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
             if (isResave)
             {
                 // When history is shorter, every missing part ID is appended, so the replay fills
@@ -457,7 +457,8 @@ namespace DigitalColoring
                 curTextureItem.HistoricalObj.UpdateStorageTime();
                 string jsonStr = LitJson.JsonMapper.ToJson(curTextureItem.HistoricalObj);
                 globalControl.SaveHistoricalObject(curTextureItem.textureInfoName, jsonStr);
-                globalControl.SaveHistoricalColoring(curTextureItem.textureInfoName, panel_normal_picture.Find("mask/rawImg_coloring").GetComponent<RawImage>().texture as Texture2D);
+                if (!curTextureItem.isColorful && !curTextureItem.isPureVector)
+                    globalControl.SaveHistoricalColoring(curTextureItem.textureInfoName, panel_normal_picture.Find("mask/rawImg_coloring").GetComponent<RawImage>().texture as Texture2D);
             }
             // SaveAsPicture and Share wait on this flag before capturing the screen, so it must be
             // set only once the picture is final.
@@ -466,6 +467,7 @@ namespace DigitalColoring
         }
 
         private bool isDisplayed;
+        private bool isResave;
         /// <summary>
         /// Finishes a running replay at once: it stops the coroutine, then applies every remaining
         /// part in one pass and resaves. The flag check makes a second call, or a call after a
@@ -483,7 +485,8 @@ namespace DigitalColoring
                 DisplayProcessCoroutine = null;
             }
 
-            bool isResave = !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
+            // The replay may already have repaired the list, so its own finding is kept.
+            isResave = isResave || !(curTextureItem.HistoricalObj.List_HistoricalColoring.Count == curTextureItem.textureInfo.PartsList.Count);
             if (isResave)
             {
                 if (curTextureItem.HistoricalObj.List_HistoricalColoring.Count < curTextureItem.textureInfo.PartsList.Count)
@@ -588,7 +591,8 @@ namespace DigitalColoring
                 curTextureItem.HistoricalObj.UpdateStorageTime();
                 string jsonStr = LitJson.JsonMapper.ToJson(curTextureItem.HistoricalObj);
                 globalControl.SaveHistoricalObject(curTextureItem.textureInfoName, jsonStr);
-                globalControl.SaveHistoricalColoring(curTextureItem.textureInfoName, panel_normal_picture.Find("mask/rawImg_coloring").GetComponent<RawImage>().texture as Texture2D);
+                if (!curTextureItem.isColorful && !curTextureItem.isPureVector)
+                    globalControl.SaveHistoricalColoring(curTextureItem.textureInfoName, panel_normal_picture.Find("mask/rawImg_coloring").GetComponent<RawImage>().texture as Texture2D);
             }
             isDisplayed = true;
         }
@@ -762,10 +766,8 @@ namespace DigitalColoring
 
             string folder = Application.persistentDataPath;
             System.DateTime currentDateTime = System.DateTime.Now;
-            // Date parts are not zero-padded, so different times can give the same name. For
-            // example, 1:11:05 and 11:1:05 both become "1115", and a later save then overwrites
-            // the earlier one.
-            string fileNameByDate = currentDateTime.Year.ToString() + currentDateTime.Month.ToString() + currentDateTime.Day.ToString() + "_" + currentDateTime.Hour.ToString() + currentDateTime.Minute.ToString() + currentDateTime.Second.ToString();
+            // Date parts are zero-padded, so each second gives a name of its own.
+            string fileNameByDate = currentDateTime.Year.ToString() + currentDateTime.Month.ToString("00") + currentDateTime.Day.ToString("00") + "_" + currentDateTime.Hour.ToString("00") + currentDateTime.Minute.ToString("00") + currentDateTime.Second.ToString("00");
             string fullName = Path.Combine(Application.persistentDataPath, fileNameByDate + ".png");
             bool isError;
             try

@@ -150,7 +150,7 @@ namespace DigitalColoring
         /// </summary>
         public const string serverUrl_2 = "https://coloring-assets.example/V2";
         private const string serverAlbumFolder_2 = "https://coloring-assets.example/V2Alt/";
-        public const string serverClearCacheDate_2 = "https://coloring-assets.example/V2ClearCacheDate.txt";
+        public const string serverClearCacheDate_2 = "https://coloring-assets.example/V2/ClearCacheDate.txt";
         #endregion
 
         #region 通用获取文件路径（SelectionPanel）

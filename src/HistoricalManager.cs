@@ -94,7 +94,7 @@ namespace DigitalColoring
 
             // Reading through UnityWebRequest with a file URL keeps the load asynchronous; the
             // file was just checked to exist, so an error here means the read itself failed.
-            UnityWebRequest www = UnityWebRequest.Get("file:///" + md5FullName);
+            using UnityWebRequest www = UnityWebRequest.Get("file:///" + md5FullName);
 
             yield return www.SendWebRequest();
 
@@ -142,7 +142,7 @@ namespace DigitalColoring
                     continue;
                 }
 
-                UnityWebRequest www = UnityWebRequest.Get("file:///" + md5FullName);
+                using UnityWebRequest www = UnityWebRequest.Get("file:///" + md5FullName);
 
                 yield return www.SendWebRequest();
 
@@ -236,7 +236,7 @@ namespace DigitalColoring
                 yield break;
             }
 
-            UnityWebRequest www = UnityWebRequestTexture.GetTexture("file:///" + md5FullName);
+            using UnityWebRequest www = UnityWebRequestTexture.GetTexture("file:///" + md5FullName);
 
 
             yield return www.SendWebRequest();
@@ -259,7 +259,7 @@ namespace DigitalColoring
         /// </summary>
         private string GetMd5String(string fullName)
         {
-            MD5 mD5 = MD5.Create();
+            using MD5 mD5 = MD5.Create();
             byte[] bytes = mD5.ComputeHash(Encoding.UTF8.GetBytes(fullName));
             StringBuilder stringBuilder = new StringBuilder();
             foreach (byte b in bytes)
@@ -291,17 +291,19 @@ namespace DigitalColoring
 
             string path = string.Format("{0}/Historical/Json/", Application.persistentDataPath);
 
-            // With no folder the coroutine ends without calling the callback at all, so a caller
-            // waiting for the list gets nothing rather than an empty list.
+            // With no folder nothing has been saved yet, so the caller gets an empty list.
             if (!Directory.Exists(path))
+            {
+                callBack(new List<HistoricalObject>());
                 yield break;
+            }
 
             DirectoryInfo directoryInfo = new DirectoryInfo(path);
             List<HistoricalObject> list_Historical = new List<HistoricalObject>();
             foreach (FileInfo fileInfo in directoryInfo.GetFiles())
             {
                 //发送网络请求来读取
-                UnityWebRequest www = UnityWebRequest.Get("file:///" + fileInfo.FullName);
+                using UnityWebRequest www = UnityWebRequest.Get("file:///" + fileInfo.FullName);
 
                 yield return www.SendWebRequest();
 

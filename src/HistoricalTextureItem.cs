@@ -187,8 +187,10 @@ namespace DigitalColoring
                             return;
                         }
                         // The callback reads textureItemGameObject when it runs; if the tile was
-                        // hidden during the download, that field is null.
+                        // hidden during the download, the texture info is kept and the click dropped.
                         textureInfo = GlobalControl.Instance.ParseTextureInfo(textureinfoJson);
+                        if (textureItemGameObject == null)
+                            return;
                         historicalTextureItemClick((textureInfo), historicalObject,
                             (Texture2D)((textureItemGameObject.transform.Find("rawImg_LineDraft")).GetComponent<RawImage>().texture),
                             (Texture2D)((textureItemGameObject.transform.Find("rawImg_HistoricalColoring")).GetComponent<RawImage>().texture));
@@ -209,6 +211,8 @@ namespace DigitalColoring
                            // Pure vector art has no local copy; its json, SVG text and recolor
                            // image all come from the web.
                            textureInfo = new TextureInfo(historicalObject.TextureInfoName, json, svgtext, recolorPng, true);
+                           if (textureItemGameObject == null)
+                               return;
                            historicalTextureItemClick((textureInfo), historicalObject,
                                (Texture2D)((textureItemGameObject.transform.Find("rawImg_LineDraft")).GetComponent<RawImage>().texture),
                                (Texture2D)((textureItemGameObject.transform.Find("rawImg_HistoricalColoring")).GetComponent<RawImage>().texture));

@@ -267,12 +267,11 @@ namespace DigitalColoring
             string[] info = signData.Split(',');
             DateTime curTime = DateTime.Now;
             DateTime savedTime = DateTime.Parse(info[0]);
-            TimeSpan deltaTime = curTime - savedTime;
+            TimeSpan deltaTime = curTime.Date - savedTime.Date;
             if (!savedTime.ToString("yyyyMMdd").Equals(curTime.ToString("yyyyMMdd")))
             {
-                // The gap is measured in whole 24-hour spans, not calendar days. A sign-in late on
-                // day 1 followed by an early one on day 3 can be under 48 hours apart, so Days is
-                // 1 and the streak survives.
+                // The gap is measured in calendar days, so a whole day missed resets the streak
+                // whatever the hours of the two sign-ins.
                 lastDay = deltaTime.Days > 1 ? 0 : int.Parse(info[2]);
                 return false;
             }

@@ -41,14 +41,12 @@ namespace DigitalColoring
         public IEnumerator LoadServerAlbumDataIEnumerator(string path, Action<string, string> callBack)
         {
             yield return null;
-            UnityWebRequest www = UnityWebRequest.Get(path);
+            using UnityWebRequest www = UnityWebRequest.Get(path);
             yield return www.SendWebRequest();
-            // On an HTTP or network error this retries at once and without limit, by yielding a
-            // fresh nested attempt. The callback is only ever invoked on success, so while the
-            // server cannot be reached the caller waits forever.
+            // On an HTTP or network error the callback gets the error, as the other loaders do.
             if (www.isHttpError || www.isNetworkError)
             {
-                yield return LoadServerAlbumDataIEnumerator(path, callBack);
+                callBack.Invoke(www.error, null);
             }
             else
             {
@@ -64,11 +62,11 @@ namespace DigitalColoring
         public IEnumerator LoadServerTextureItemIEnumerator(string path, Action<string, string> callBack)
         {
             yield return null;
-            UnityWebRequest www = UnityWebRequest.Get(path);
+            using UnityWebRequest www = UnityWebRequest.Get(path);
             yield return www.SendWebRequest();
             if (www.isHttpError || www.isNetworkError)
             {
-                yield return LoadServerTextureItemIEnumerator(path, callBack);
+                callBack.Invoke(www.error, null);
             }
             else
             {
@@ -92,7 +90,7 @@ namespace DigitalColoring
             if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, md5Str)))
             {
                 string filePath = "file:///" + System.IO.Path.Combine(cachePath, md5Str);
-                UnityWebRequest www = UnityWebRequest.Get(filePath);
+                using UnityWebRequest www = UnityWebRequest.Get(filePath);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -105,7 +103,7 @@ namespace DigitalColoring
             }
             else
             {
-                UnityWebRequest www = UnityWebRequest.Get(path_Server);
+                using UnityWebRequest www = UnityWebRequest.Get(path_Server);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -194,7 +192,7 @@ namespace DigitalColoring
             if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, md5Str)))
             {
                 string filePath = "file:///" + System.IO.Path.Combine(cachePath, md5Str);
-                UnityWebRequest www = UnityWebRequest.Get(filePath);
+                using UnityWebRequest www = UnityWebRequest.Get(filePath);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -208,7 +206,7 @@ namespace DigitalColoring
             }
             else
             {
-                UnityWebRequest www = UnityWebRequest.Get(path_json);
+                using UnityWebRequest www = UnityWebRequest.Get(path_json);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -274,7 +272,7 @@ namespace DigitalColoring
             if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, md5str1)))
             {
                 string filePath = "file:///" + System.IO.Path.Combine(cachePath, md5str1);
-                UnityWebRequest www = UnityWebRequest.Get(filePath);
+                using UnityWebRequest www = UnityWebRequest.Get(filePath);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -287,7 +285,7 @@ namespace DigitalColoring
             }
             else
             {
-                UnityWebRequest www = UnityWebRequest.Get(path_colorful);
+                using UnityWebRequest www = UnityWebRequest.Get(path_colorful);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -331,7 +329,7 @@ namespace DigitalColoring
             if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, md5Str)))
             {
                 string filePath = "file:///" + System.IO.Path.Combine(cachePath, md5Str);
-                UnityWebRequest www = UnityWebRequest.Get(filePath);
+                using UnityWebRequest www = UnityWebRequest.Get(filePath);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -345,7 +343,7 @@ namespace DigitalColoring
             }
             else
             {
-                UnityWebRequest www = UnityWebRequest.Get(path_json);
+                using UnityWebRequest www = UnityWebRequest.Get(path_json);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -412,7 +410,7 @@ namespace DigitalColoring
             if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, md5Str1)))
             {
                 string filePath = "file:///" + System.IO.Path.Combine(cachePath, md5Str1);
-                UnityWebRequest www = UnityWebRequest.Get(filePath);
+                using UnityWebRequest www = UnityWebRequest.Get(filePath);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -426,7 +424,7 @@ namespace DigitalColoring
             }
             else
             {
-                UnityWebRequest www = UnityWebRequest.Get(path_svg);
+                using UnityWebRequest www = UnityWebRequest.Get(path_svg);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -490,7 +488,7 @@ namespace DigitalColoring
             if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, md5str2)))
             {
                 string filePath = "file:///" + System.IO.Path.Combine(cachePath, md5str2);
-                UnityWebRequest www = UnityWebRequest.Get(filePath);
+                using UnityWebRequest www = UnityWebRequest.Get(filePath);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -503,7 +501,7 @@ namespace DigitalColoring
             }
             else
             {
-                UnityWebRequest www = UnityWebRequest.Get(path_recolor);
+                using UnityWebRequest www = UnityWebRequest.Get(path_recolor);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -543,7 +541,7 @@ namespace DigitalColoring
                 string filePath = "file:///" + System.IO.Path.Combine(cachePath, md5Str);
                 // The second argument is true, so the texture is created non-readable. Its pixels
                 // cannot be read back on the CPU.
-                UnityWebRequest www = UnityWebRequestTexture.GetTexture(filePath, true);
+                using UnityWebRequest www = UnityWebRequestTexture.GetTexture(filePath, true);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -558,7 +556,7 @@ namespace DigitalColoring
             }
             else
             {
-                UnityWebRequest www = UnityWebRequestTexture.GetTexture(path_Server, true);
+                using UnityWebRequest www = UnityWebRequestTexture.GetTexture(path_Server, true);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
                 {
@@ -587,7 +585,7 @@ namespace DigitalColoring
         /// a file name for the cache.
         /// </summary>
         private string GetMd5String(string fullName) {
-            MD5 md5Hash = MD5.Create();
+            using MD5 md5Hash = MD5.Create();
             byte[] hashBytes = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(fullName));
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < hashBytes.Length; i++)

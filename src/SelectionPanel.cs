@@ -623,9 +623,9 @@ namespace DigitalColoring
                         btnObj.transform.Find("node_newIcon").gameObject.SetActive(false);
                         GlobalControl.Instance.UMEvent("class_id", item.albumName);
                     });
-                    // This runs once per Normal album, so firstNormalAlbumButton is clicked again
-                    // each time. After the loop it ends up selected and scrolled to.
-                    if (firstNormalAlbumButton != null)
+                    // Clicked once, when the first album's button is made, so it ends up selected
+                    // and scrolled to.
+                    if (firstNormalAlbumButton == btnObj.GetComponent<Button>())
                     {
                         firstNormalAlbumButton.onClick.Invoke();
                     }
@@ -1158,6 +1158,7 @@ namespace DigitalColoring
             isPanelNormalShow = true;
             panel_Normal.gameObject.SetActive(true);
             transform.Find("tapBar_bottom/btn_Album").GetComponent<Image>().sprite = dict_BtnImagesAsset["btn_Album"].sprite_on;
+            GlobalControl.Instance.UMEvent("item", "item_P");
         }
 
         private void HideSelectionPanelNormal()
@@ -1169,7 +1170,6 @@ namespace DigitalColoring
             isPanelNormalShow = false;
             panel_Normal.gameObject.SetActive(false);
             transform.Find("tapBar_bottom/btn_Album").GetComponent<Image>().sprite = dict_BtnImagesAsset["btn_Album"].sprite_off;
-            GlobalControl.Instance.UMEvent("item", "item_P");
         }
 
         private void ShowThemesPanel()
@@ -1228,8 +1228,7 @@ namespace DigitalColoring
             // The history tab always opens on the Undone list.
             ShowUndoneHistory();
             transform.Find("tapBar_bottom/btn_HistoricalAlbum").GetComponent<Image>().sprite = dict_BtnImagesAsset["btn_HistoricalAlbum"].sprite_on;
-            // Only one waiter is ever started. The field is never cleared, so later visits before
-            // loading ends get no loading panel.
+            // Only one waiter runs at a time; it clears the field when loading ends.
             if (!isLoadHistoricalAlbumDone && waitForHistoryLoadedCoroutine == null)
             {
                 waitForHistoryLoadedCoroutine = StartCoroutine(WaitForHistoryLoaded());
@@ -1245,6 +1244,7 @@ namespace DigitalColoring
                 yield return null;
             }
             GlobalControl.Instance.GetLoadingPanel().HideLoading();
+            waitForHistoryLoadedCoroutine = null;
         }
 
         private void HideHistoricalAlbum()
@@ -1734,10 +1734,9 @@ namespace DigitalColoring
             tex.Apply();
             string folder = Application.persistentDataPath;
             DateTime currentDateTime = System.DateTime.Now;
-            // The parts are not zero-padded, so 1 Nov 2:05:03 and 11 Jan 2:05:03 can give the same
-            // file name, and it gets overwritten.
-            string fileNameByDate = currentDateTime.Year.ToString() + currentDateTime.Month.ToString() + currentDateTime.Day.ToString() + "_" +
-                currentDateTime.Hour.ToString() + currentDateTime.Minute.ToString() + currentDateTime.Second.ToString();
+            // The parts are zero-padded, so each second gives a file name of its own.
+            string fileNameByDate = currentDateTime.Year.ToString() + currentDateTime.Month.ToString("00") + currentDateTime.Day.ToString("00") + "_" +
+                currentDateTime.Hour.ToString("00") + currentDateTime.Minute.ToString("00") + currentDateTime.Second.ToString("00");
             string fullName = Path.Combine(Application.persistentDataPath, fileNameByDate + ".png");
             bool isError = false;
             try

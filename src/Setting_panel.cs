@@ -86,8 +86,8 @@ public class Setting_panel : MonoBehaviour
     /// </summary>
     public static void VibrationLong()
     {
-        AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
+        using AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        using AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
 
         jo.Call("Vibration");
     }

@@ -895,7 +895,10 @@ namespace DigitalColoring
                     GlobalControl.Instance.LoadTextureInfo(path1, path2, (error, textureinfoJson) =>
                     {
                         if (!string.IsNullOrEmpty(error))
+                        {
                             Debug.LogError(error);
+                            GlobalControl.Instance.GetLoadingPanel().HideLoading();
+                        }
                         else
                         {
                             textureInfo = GlobalControl.Instance.ParseTextureInfo(textureinfoJson);
@@ -910,7 +913,10 @@ namespace DigitalColoring
                     GlobalControl.Instance.LoadColorfulTextureInfo(path1, path3, (error, json, colorfulPng) =>
                     {
                         if (!string.IsNullOrEmpty(error))
+                        {
                             Debug.LogError(error);
+                            GlobalControl.Instance.GetLoadingPanel().HideLoading();
+                        }
                         else
                         {
                             textureInfo = GlobalControl.Instance.ParseTextureInfo(json);
@@ -929,7 +935,10 @@ namespace DigitalColoring
                 GlobalControl.Instance.LoadPureVectorTextureInfo(path1, path2, path3, (error, json, svgtext, recolorPng) =>
                 {
                     if (!string.IsNullOrEmpty(error))
+                    {
                         Debug.LogError(textureInfoName + "," + error);
+                        GlobalControl.Instance.GetLoadingPanel().HideLoading();
+                    }
                     else
                     {
                         textureInfo = new TextureInfo(textureInfoName, json, svgtext, recolorPng, true);

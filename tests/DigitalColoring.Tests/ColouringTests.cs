@@ -100,6 +100,24 @@ namespace DigitalColoring.Tests
             game.NoErrors();
         }
 
+        [Theory]
+        [InlineData("garden_01")]
+        [InlineData("garden_02")]
+        [InlineData("garden_03")]
+        public void APictureWhoseDataFailsToDownloadReportsItOnceAndHidesTheLoading(string name)
+        {
+            using var game = new Game(start: false);
+            string content = UnityEngine.Networking.UnityWebRequest.ContentRoot, root = Path.Combine(game.DataPath, "server");
+            foreach (string f in Directory.GetFiles(content, "*", SearchOption.AllDirectories).Where(f => Path.GetFileName(f) != name + ".zip"))
+                File.Copy(f, Path.Combine(Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(root, Path.GetRelativePath(content, f)))).FullName, Path.GetFileName(f)));
+            Environment.SetEnvironmentVariable("CONTENT_ROOT", root);
+            game.Start();
+            Click(game, Tile(name));
+            game.Run("frames 30");
+            Assert.False(game.Active("Canvas/LoadingPanel"));
+            Assert.Single(UnityEngine.Debug.Errors);
+        }
+
         [Fact]
         public void ThePlainPictureIsReadFromTheCacheCopyOnceCached()
         {

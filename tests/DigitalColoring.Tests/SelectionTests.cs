@@ -203,7 +203,8 @@ namespace DigitalColoring.Tests
             Environment.SetEnvironmentVariable("CONTENT_ROOT", root);
             game.Start();
             Assert.All(Children(game, Banners + "/Viewport/Content"), b => { Assert.True(On(b, "node_loading")); Assert.False(On(b, "img_banner")); });
-            Assert.Equal(5, UnityEngine.Debug.Errors.Count(e => e.Contains("404")));
+            // The five banner pictures and the six albums' picture lists, each failure reported once.
+            Assert.Equal(11, UnityEngine.Debug.Errors.Count(e => e.Contains("404")));
         }
 
         [Theory]

@@ -21,14 +21,14 @@ namespace DigitalColoring.Tests
         }
 
         [Fact]
-        public void WithoutTheContentServerTheStartKeepsWaitingForTheAlbumConfig()
+        public void WithoutTheContentServerTheStartReportsTheAlbumConfigFailureOnceAndHidesTheLoading()
         {
             using var game = new Game(start: false);
             System.Environment.SetEnvironmentVariable("CONTENT_ROOT", game.DataPath + "/none");
             game.Start(90);
-            Assert.True(game.Active("Canvas/LoadingPanel"));
+            Assert.False(game.Active("Canvas/LoadingPanel"));
             Assert.Empty(GlobalControl.Instance.GetAlbumDict());
-            game.NoErrors();
+            Assert.Single(UnityEngine.Debug.Errors);
         }
     }
 }
