@@ -73,9 +73,9 @@ namespace DigitalColoring
         private Coroutine LoadHistoricalAlbumCoroutine;
         private bool isUpdateAlbumShow;
         private Album puzzlealbum;
-        private int iindex = 0;
-        private Album erciyalbum;
-        private Album cxgxalbum;
+        private int featuredAlbumCount = 0;
+        private Album firstFeaturedAlbum;
+        private Album secondFeaturedAlbum;
 
 
         public SelectionPanel()
@@ -591,8 +591,8 @@ namespace DigitalColoring
                     // duplicate rows or buttons.
                     if (item.NormalPanel_Scroll_NormalAlbum != null)
                         continue;
-                    GameObject albumDescribeInject = GlobalControl.Instance.Spawn("SelectionPrefabs/scroll_Children", panel_Normal_Scroll_AlbumParent.content);
-                    item.NormalPanel_Scroll_NormalAlbum = albumDescribeInject.GetComponent<VHScrollRect>();
+                    GameObject albumScrollObj = GlobalControl.Instance.Spawn("SelectionPrefabs/scroll_Children", panel_Normal_Scroll_AlbumParent.content);
+                    item.NormalPanel_Scroll_NormalAlbum = albumScrollObj.GetComponent<VHScrollRect>();
                     item.NormalPanel_Scroll_NormalAlbum.SetAsChildren(SelectionPanelEnum.Normal, panel_Normal_Scroll_AlbumParent);
                     item.NormalPanel_Scroll_NormalAlbum.InjectScroll_ChildrenDragEvent(item.AlbumChildrenScrollDragEvent);
                     GameObject btnObj = GlobalControl.Instance.Spawn("SelectionPrefabs/btn_SlideToAlbum", panel_Normal_Btn_Scroll.content);
@@ -678,15 +678,15 @@ namespace DigitalColoring
 
                     // The first two Featured albums, in dictionary order, become the targets for
                     // the two banner jump types used below.
-                    if (iindex == 0)
+                    if (featuredAlbumCount == 0)
                     {
-                        erciyalbum = item;
-                        iindex++;
+                        firstFeaturedAlbum = item;
+                        featuredAlbumCount++;
                     }
-                    else if (iindex == 1)
+                    else if (featuredAlbumCount == 1)
                     {
-                        cxgxalbum = item;
-                        iindex++;
+                        secondFeaturedAlbum = item;
+                        featuredAlbumCount++;
                     }
 
                 }
@@ -724,12 +724,12 @@ namespace DigitalColoring
                     ShowAlonePanel(puzzlealbum);
                     break;
                 case BannerJumpType.PlayGame:
-                    ShowAlonePanel(cxgxalbum);
+                    ShowAlonePanel(secondFeaturedAlbum);
                     transform.Find("panel_ShowAlone/node_featured/titile/erciy").gameObject.SetActive(false);
                     transform.Find("panel_ShowAlone/node_featured/titile/qb").gameObject.SetActive(true);
                     break;
                 case BannerJumpType.Discover:
-                    ShowAlonePanel(erciyalbum);
+                    ShowAlonePanel(firstFeaturedAlbum);
                     transform.Find("panel_ShowAlone/node_featured/titile/erciy").gameObject.SetActive(true);
                     transform.Find("panel_ShowAlone/node_featured/titile/qb").gameObject.SetActive(false);
                     break;
@@ -1386,12 +1386,12 @@ namespace DigitalColoring
                     int index = album.List_PuzzleItemName.IndexOf(item.puzzleName);
                     // One puzzle per row, 945 apart from a 492.5 origin.
                     item.AnchoredPosition_ShowAlone = new Vector2(0, -(492.5f + index * 945));
-                    GameObject textureItemObj = GlobalControl.Instance.Spawn("SelectionPrefabs/item_Puzzle", scroll_ShowAlone.content);
-                    (textureItemObj.transform as RectTransform).anchorMin = PuzzleItem.puzzleAnchors_showAlone;
-                    (textureItemObj.transform as RectTransform).anchorMax = PuzzleItem.puzzleAnchors_showAlone;
-                    (textureItemObj.transform as RectTransform).anchoredPosition = item.AnchoredPosition_ShowAlone;
-                    item.LocalPosition_ShowAlone = (textureItemObj.transform as RectTransform).localPosition;
-                    GlobalControl.Instance.UnSpawn(textureItemObj);
+                    GameObject puzzleItemObj = GlobalControl.Instance.Spawn("SelectionPrefabs/item_Puzzle", scroll_ShowAlone.content);
+                    (puzzleItemObj.transform as RectTransform).anchorMin = PuzzleItem.puzzleAnchors_showAlone;
+                    (puzzleItemObj.transform as RectTransform).anchorMax = PuzzleItem.puzzleAnchors_showAlone;
+                    (puzzleItemObj.transform as RectTransform).anchoredPosition = item.AnchoredPosition_ShowAlone;
+                    item.LocalPosition_ShowAlone = (puzzleItemObj.transform as RectTransform).localPosition;
+                    GlobalControl.Instance.UnSpawn(puzzleItemObj);
                 }
                 // Each puzzle takes 925 plus a 20 gap, with 60 of padding. For 2 puzzles that is
                 // 60+1850+20=1930.
@@ -1775,14 +1775,13 @@ namespace DigitalColoring
                 {
                     activity = jc.GetStatic<AndroidJavaObject>("currentActivity");
                 }
-                using (AndroidJavaClass jc2 = new AndroidJavaClass("com.webelinx.androidutils.Utils"))
+                using (AndroidJavaClass utilsClass = new AndroidJavaClass("com.webelinx.androidutils.Utils"))
                 {
-                    if (jc2 != null)
+                    if (utilsClass != null)
                     {
-                        AndroidJavaObject ajo = jc2.CallStatic<AndroidJavaObject>("CreateInstance");
+                        AndroidJavaObject ajo = utilsClass.CallStatic<AndroidJavaObject>("CreateInstance");
                         ajo.Call("setContext", activity);
-                        string xx = ajo.Call<string>("returnGalleryFolder");
-                        return xx;
+                        return ajo.Call<string>("returnGalleryFolder");
                     };
                 }
             }
@@ -1798,11 +1797,11 @@ namespace DigitalColoring
                 {
                     activity = jc.GetStatic<AndroidJavaObject>("currentActivity");
                 }
-                using (AndroidJavaClass jc2 = new AndroidJavaClass("com.webelinx.androidutils.Utils"))
+                using (AndroidJavaClass utilsClass = new AndroidJavaClass("com.webelinx.androidutils.Utils"))
                 {
-                    if (jc2 != null)
+                    if (utilsClass != null)
                     {
-                        AndroidJavaObject ajo = jc2.CallStatic<AndroidJavaObject>("CreateInstance");
+                        AndroidJavaObject ajo = utilsClass.CallStatic<AndroidJavaObject>("CreateInstance");
                         ajo.Call("setContext", activity);
                         // The gallery refresh runs on the Android UI thread.
                         activity.Call("runOnUiThread", new AndroidJavaRunnable(()=> 
