@@ -272,8 +272,8 @@ namespace DigitalColoring
                 Touch touch1 = Input.GetTouch(1);
                 // 求出前后两帧之间的两指间的距离
                 float deltaDistance = (touch0.position - touch1.position).magnitude - (touch0.position - touch0.deltaPosition - (touch1.position - touch1.deltaPosition)).magnitude;
-                float volume = deltaDistance * zoomSpeed;
-                coloringBoard.localScale += new Vector3(volume, volume);
+                float scaleDelta = deltaDistance * zoomSpeed;
+                coloringBoard.localScale += new Vector3(scaleDelta, scaleDelta);
                 // 调整缩放比例,关键 否则缩放异常
                 if (coloringBoard.localScale.x < 1)
                 {
@@ -287,9 +287,9 @@ namespace DigitalColoring
                 // zoom adds. For example a 1024-wide board at scale 3 may move up to 1024*(3-1)/2
                 // = 1024 each way, and at scale 1 it cannot move at all.
                 float clamper = coloringBoard.GetComponent<RectTransform>().sizeDelta.x * (coloringBoard.GetComponent<RectTransform>().localScale.x - 1) / 2;
-                Vector2 screenPoints = new Vector2((Input.GetTouch(0).position.x + Input.GetTouch(1).position.x) / 2f, (Input.GetTouch(0).position.y + Input.GetTouch(1).position.y) / 2f);
+                Vector2 screenMidpoint = new Vector2((Input.GetTouch(0).position.x + Input.GetTouch(1).position.x) / 2f, (Input.GetTouch(0).position.y + Input.GetTouch(1).position.y) / 2f);
                 Vector2 pivot;
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(GameObject.Find("Canvas").transform as RectTransform, screenPoints, Camera.main, out pivot); 
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(GameObject.Find("Canvas").transform as RectTransform, screenMidpoint, Camera.main, out pivot); 
                 // twoFingerDragOffset was stored divided by the scale at touch-down, so
                 // multiplying by the current scale keeps the same board point under the midpoint
                 // of the fingers while zooming.
@@ -382,18 +382,18 @@ namespace DigitalColoring
             rawImg_LineDraft.texture = null;
             rawImg_LineDraft1.texture = null;
             //清理meshFilerList
-            GameObject[] ago = new GameObject[list_meshFilter.Count - 1];
+            GameObject[] extraMeshObjects = new GameObject[list_meshFilter.Count - 1];
             for (int i = 1; i < list_meshFilter.Count; i++)
             {
-                ago[i - 1] = list_meshFilter[i].gameObject;
+                extraMeshObjects[i - 1] = list_meshFilter[i].gameObject;
             }
             meshFilter_LineDraft.mesh.Clear();
             list_meshFilter = new List<MeshFilter>() { meshFilter_LineDraft };
-            foreach (GameObject go in ago)
+            foreach (GameObject go in extraMeshObjects)
             {
                 Destroy(go);
             }
-            ago = null;
+            extraMeshObjects = null;
             // Raster buffers are zeroed and uploaded so the next picture starts from transparent
             // textures.
             if (!curGameTextureItem.isPureVector)
@@ -464,7 +464,7 @@ namespace DigitalColoring
         }
         public void TestButton()
         {
-            for (int i = colorBtnList.Count - 1, x = 0; x < i; x++)
+            for (int rounds = colorBtnList.Count - 1, round = 0; round < rounds; round++)
             {
                 AutoColorBtn();
                 foreach (Part part in dict_DigitalPart[selectedColorId])
@@ -496,10 +496,10 @@ namespace DigitalColoring
             Vector3[] vertices = new Vector3[4];
             // The position is zeroed while local corners are read and restored afterwards, so the
             // quad vertices match the RectTransform with no world offset.
-            Vector3 vector3 = coloringBoard.position;
+            Vector3 originalPosition = coloringBoard.position;
             coloringBoard.position = Vector3.zero;
             coloringBoard.GetComponent<RectTransform>().GetLocalCorners(vertices);
-            coloringBoard.position = vector3;
+            coloringBoard.position = originalPosition;
             mesh.vertices = vertices;
 
             // The UVs follow the corner order of GetLocalCorners (bottom-left, top-left,
@@ -606,7 +606,7 @@ namespace DigitalColoring
                 {
                     // Geometry authored at SVGWidth is scaled into the 1024 board; for example a
                     // 2048-wide SVG gives a scale of 2. A width of 0 falls back to 1.
-                    float scale = curGameTextureItem.textureInfo.SVGWidth != 0 ? (float)(curGameTextureItem.textureInfo.SVGWidth) / (float)1024 : 1;
+                    float scale = curGameTextureItem.textureInfo.SVGWidth != 0 ? (float)(curGameTextureItem.textureInfo.SVGWidth) / 1024 : 1;
                     VectorUtils.FillMesh(meshFilter_LineDraft.mesh, curGameTextureItem.textureInfo.SVGGeometry, scale);
                 }
                 else
@@ -658,22 +658,22 @@ namespace DigitalColoring
             // replay and coloredPartCount count only real parts.
             if(curGameTextureItem.HistoricalObj.List_HistoricalColoring.Count>0)
             {
-                List<int> temps = new List<int>();
+                List<int> missingPartIds = new List<int>();
                 foreach (int partId in curGameTextureItem.HistoricalObj.List_HistoricalColoring)
                 {
                     if (curGameTextureItem.textureInfo.ContainsPartId(partId))
                         continue;
-                    temps.Add(partId);
+                    missingPartIds.Add(partId);
                 }
-                if(temps.Count>0)
+                if(missingPartIds.Count>0)
                 {
                     Debug.Log("历史记录与当前textureinfo存在不匹配");
-                    foreach (var partId in temps)
+                    foreach (var partId in missingPartIds)
                     {
                         curGameTextureItem.HistoricalObj.List_HistoricalColoring.Remove(partId);
                     }
-                    temps.Clear();
-                    temps = null;
+                    missingPartIds.Clear();
+                    missingPartIds = null;
                 }
                 foreach (int partId in curGameTextureItem.HistoricalObj.List_HistoricalColoring)
                 {
@@ -729,8 +729,8 @@ namespace DigitalColoring
             }
             // Progress is reset from the replayed history; a picture with no parts would divide by
             // zero here.
-            text_ColoringProgress.text = string.Format("{0}%", Mathf.FloorToInt((float)coloredPartCount / (float)curGameTextureItem.textureInfo.PartsList.Count * 100));
-            img_ColoringProgress.fillAmount = (float)coloredPartCount / (float)curGameTextureItem.textureInfo.PartsList.Count;
+            text_ColoringProgress.text = string.Format("{0}%", Mathf.FloorToInt((float)coloredPartCount / curGameTextureItem.textureInfo.PartsList.Count * 100));
+            img_ColoringProgress.fillAmount = (float)coloredPartCount / curGameTextureItem.textureInfo.PartsList.Count;
 
             //初始化
             dict_DigitalPart = new Dictionary<int, List<Part>>();
@@ -738,8 +738,7 @@ namespace DigitalColoring
             dict_NumberText = new Dictionary<Part, GameObject>();
 
             //设置数字UI，设置可点区域并对数字按照颜色分类
-            List<Part> tempDict = curGameTextureItem.textureInfo.PartsList;
-            foreach (Part part in tempDict)
+            foreach (Part part in curGameTextureItem.textureInfo.PartsList)
             {
                 if (part.isColored)//已经涂色过的不再显示颜色按钮和数字
                     continue;
@@ -757,8 +756,8 @@ namespace DigitalColoring
                 // and scale with MaxR/100; for example MaxR 50 gives scale 0.5.
                 float size = part.MaxR > 3 ? 100f : 200f;
                 rt.sizeDelta = new Vector2(size, size);
-                float ss = part.MaxR / 100f;
-                rt.localScale = new Vector2(ss, ss);
+                float labelScale = part.MaxR / 100f;
+                rt.localScale = new Vector2(labelScale, labelScale);
                 // Vector centre points are measured from the top, so y is flipped against the 1024
                 // board height.
                 rt.anchoredPosition = new Vector2(part.CenterPoint.x, curGameTextureItem.isPureVector?1024 - part.CenterPoint.y:part.CenterPoint.y);
@@ -835,7 +834,7 @@ namespace DigitalColoring
             btnColorGameObject.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
             btnColorGameObject.transform.Find("node_Selected").gameObject.SetActive(true);
             //变暗已涂色的区域，亮显正在涂色的区域
-            List<int> list = new List<int>();
+            List<int> meshIndices = new List<int>();
             if (!curGameTextureItem.isPureVector)
             {
                 // Raster prompt: the whole overlay is cleared, then only the uncoloured pixels of
@@ -846,28 +845,28 @@ namespace DigitalColoring
             {
                 // Vector prompt: uncoloured parts of other colours are reset to white, and only
                 // the meshes that changed are refilled.
-                foreach (int i in dict_DigitalPart.Keys)
+                foreach (int id in dict_DigitalPart.Keys)
                 {
-                    if (i.Equals(colorId))
+                    if (id.Equals(colorId))
                         continue;
-                    foreach (Part item in dict_DigitalPart[i])
+                    foreach (Part item in dict_DigitalPart[id])
                     {
                         if (item.isColored)
                             continue;
                         item.Geom.Color = Color.white;
                         int index = Mathf.FloorToInt(item.GeomIndex / 10);
-                        if (!list.Contains(index))
+                        if (!meshIndices.Contains(index))
                         {
-                            list.Add(index);
+                            meshIndices.Add(index);
                         }
                     }
                 }
             }
-            foreach (int index in list)
+            foreach (int index in meshIndices)
             {
                 VectorUtils.FillMesh(list_meshFilter[index].mesh, curGameTextureItem.textureInfo.List_PureVectorGeometrys[index], 1);
             }
-            list=new List<int>();
+            meshIndices=new List<int>();
             remainPartCount = 0;
             foreach (Part item in dict_DigitalPart[colorId])
             {
@@ -888,9 +887,9 @@ namespace DigitalColoring
                 {
                     item.Geom.Color = new Color32(100, 100, 100, 255);
                     int index = Mathf.FloorToInt(item.GeomIndex / 10);
-                    if (!list.Contains(index))
+                    if (!meshIndices.Contains(index))
                     {
-                        list.Add(index);
+                        meshIndices.Add(index);
                     }
                 }
                 remainPartCount++;
@@ -902,12 +901,12 @@ namespace DigitalColoring
             }
             else
             {
-                foreach (int index in list)
+                foreach (int index in meshIndices)
                 {
                     VectorUtils.FillMesh(list_meshFilter[index].mesh, curGameTextureItem.textureInfo.List_PureVectorGeometrys[index], 1);
                 }
             }
-            list = null;
+            meshIndices = null;
             text_RemaingPart.text = remainPartCount.ToString();
         }
 
@@ -992,8 +991,8 @@ namespace DigitalColoring
                     text_RemaingPart.text = remainPartCount.ToString();
                     // Percent is floored, so 199 of 200 parts reads 99% and only a full count
                     // shows 100%.
-                    text_ColoringProgress.text = string.Format("{0}%", Mathf.FloorToInt((float)coloredPartCount / (float)curGameTextureItem.textureInfo.PartsList.Count * 100));
-                    img_ColoringProgress.fillAmount = (float)coloredPartCount / (float)curGameTextureItem.textureInfo.PartsList.Count;
+                    text_ColoringProgress.text = string.Format("{0}%", Mathf.FloorToInt((float)coloredPartCount / curGameTextureItem.textureInfo.PartsList.Count * 100));
+                    img_ColoringProgress.fillAmount = (float)coloredPartCount / curGameTextureItem.textureInfo.PartsList.Count;
                     // The progress text is saved as the display string, for example "42%", before
                     // the part id is added to the history that is replayed on the next load.
                     curGameTextureItem.HistoricalObj.SetColoringProgress(text_ColoringProgress.text);
@@ -1028,8 +1027,8 @@ namespace DigitalColoring
                     }
 
                     text_RemaingPart.text = remainPartCount.ToString();
-                    text_ColoringProgress.text = string.Format("{0}%", Mathf.FloorToInt((float)coloredPartCount / (float)curGameTextureItem.textureInfo.PartsList.Count * 100));
-                    img_ColoringProgress.fillAmount = (float)coloredPartCount / (float)curGameTextureItem.textureInfo.PartsList.Count;
+                    text_ColoringProgress.text = string.Format("{0}%", Mathf.FloorToInt((float)coloredPartCount / curGameTextureItem.textureInfo.PartsList.Count * 100));
+                    img_ColoringProgress.fillAmount = (float)coloredPartCount / curGameTextureItem.textureInfo.PartsList.Count;
                     curGameTextureItem.HistoricalObj.SetColoringProgress(text_ColoringProgress.text);
                     curGameTextureItem.HistoricalObj.List_HistoricalColoring.Add(touchPart.PartId);
                 }
@@ -1089,8 +1088,8 @@ namespace DigitalColoring
                     }
 
                     text_RemaingPart.text = remainPartCount.ToString();
-                    text_ColoringProgress.text = string.Format("{0}%", Mathf.FloorToInt((float)coloredPartCount / (float)curGameTextureItem.textureInfo.PartsList.Count * 100));
-                    img_ColoringProgress.fillAmount = (float)coloredPartCount / (float)curGameTextureItem.textureInfo.PartsList.Count;
+                    text_ColoringProgress.text = string.Format("{0}%", Mathf.FloorToInt((float)coloredPartCount / curGameTextureItem.textureInfo.PartsList.Count * 100));
+                    img_ColoringProgress.fillAmount = (float)coloredPartCount / curGameTextureItem.textureInfo.PartsList.Count;
                     curGameTextureItem.HistoricalObj.SetColoringProgress(text_ColoringProgress.text);
                     curGameTextureItem.HistoricalObj.List_HistoricalColoring.Add(touchPart.PartId);
                 }
@@ -1120,8 +1119,8 @@ namespace DigitalColoring
                     }
 
                     text_RemaingPart.text = remainPartCount.ToString();
-                    text_ColoringProgress.text = string.Format("{0}%", Mathf.FloorToInt((float)coloredPartCount / (float)curGameTextureItem.textureInfo.PartsList.Count * 100));
-                    img_ColoringProgress.fillAmount = (float)coloredPartCount / (float)curGameTextureItem.textureInfo.PartsList.Count;
+                    text_ColoringProgress.text = string.Format("{0}%", Mathf.FloorToInt((float)coloredPartCount / curGameTextureItem.textureInfo.PartsList.Count * 100));
+                    img_ColoringProgress.fillAmount = (float)coloredPartCount / curGameTextureItem.textureInfo.PartsList.Count;
                     curGameTextureItem.HistoricalObj.SetColoringProgress(text_ColoringProgress.text);
                     curGameTextureItem.HistoricalObj.List_HistoricalColoring.Add(touchPart.PartId);
                 }
@@ -1166,8 +1165,8 @@ namespace DigitalColoring
                     // Vector pictures are hit-tested by looking up the tapped pixel in the
                     // recolour image, where each part is found by its ColorIndex colour; the index
                     // assumes that image is 1024 pixels wide.
-                    Color32 p = pixels_RecolorPng[pixelsPos.y * 1024 + pixelsPos.x];
-                    if (part.ColorIndex.Equals(p))
+                    Color32 recolorPixel = pixels_RecolorPng[pixelsPos.y * 1024 + pixelsPos.x];
+                    if (part.ColorIndex.Equals(recolorPixel))
                     {
                         touchPart = part;
                         break;
@@ -1179,7 +1178,7 @@ namespace DigitalColoring
                 return touchPart;
             }
             //伪点击后半段
-            List<Vec2> list = new List<Vec2>();
+            List<Vec2> nearbyPixels = new List<Vec2>();
             for (int i = 0; i <= touchCircleRadius * 2; i++)
             {
                 for (int x = 0; x <= touchCircleRadius * 2; x++)
@@ -1194,10 +1193,10 @@ namespace DigitalColoring
                     // index past the 1024x1024 buffers, so both are skipped.
                     if (pixelsPos.Equals(pos) || pos.x < 0 || pos.x > 1023 || pos.y < 0 || pos.y > 1023)
                         continue;
-                    list.Add(pos);
+                    nearbyPixels.Add(pos);
                 }
             }
-            foreach (Vec2 pixelPos in list)
+            foreach (Vec2 nearbyPos in nearbyPixels)
             {
                 foreach (Part part in dict_DigitalPart[selectedColorId])
                 {
@@ -1205,11 +1204,11 @@ namespace DigitalColoring
                         continue;
                     if (!curGameTextureItem.isPureVector)
                     {
-                        if (pixelPos.x >= part.PosXMin
-                            && pixelPos.x <= part.PosXMax
-                            && pixelPos.y >= part.PosYMin
-                            && pixelPos.y <= part.PosYMax
-                            && part.PixelsVectors.Contains(pixelPos))
+                        if (nearbyPos.x >= part.PosXMin
+                            && nearbyPos.x <= part.PosXMax
+                            && nearbyPos.y >= part.PosYMin
+                            && nearbyPos.y <= part.PosYMax
+                            && part.PixelsVectors.Contains(nearbyPos))
                         {
                             touchPart = part;
                             break;
@@ -1217,8 +1216,8 @@ namespace DigitalColoring
                     }
                     else
                     {
-                        Color32 p = pixels_RecolorPng[pixelPos.y * 1024 + pixelPos.x];
-                        if (part.ColorIndex.Equals(p))
+                        Color32 recolorPixel = pixels_RecolorPng[nearbyPos.y * 1024 + nearbyPos.x];
+                        if (part.ColorIndex.Equals(recolorPixel))
                         {
                             touchPart = part;
                             break;
@@ -1532,8 +1531,8 @@ namespace DigitalColoring
             // The part centre's offset from the board centre, negated and scaled, moves that
             // centre to the middle of the view, then the result is clamped to the pan limits for
             // the new scale.
-            Vector2 tempPos = (Vector2.zero - new Vector2(targetPart.PartStartPoint.x + targetPart.PartWidth / 2 - coloringBoard.GetComponent<RectTransform>().sizeDelta.x / 2, targetPart.PartStartPoint.y + targetPart.PartHeight / 2 - coloringBoard.GetComponent<RectTransform>().sizeDelta.y / 2)) * scaleFactor;
-            Vector2 targetPos = new Vector2(Mathf.Clamp(tempPos.x, -clamper, clamper), Mathf.Clamp(tempPos.y, -clamper, clamper));
+            Vector2 unclampedPos = (Vector2.zero - new Vector2(targetPart.PartStartPoint.x + targetPart.PartWidth / 2 - coloringBoard.GetComponent<RectTransform>().sizeDelta.x / 2, targetPart.PartStartPoint.y + targetPart.PartHeight / 2 - coloringBoard.GetComponent<RectTransform>().sizeDelta.y / 2)) * scaleFactor;
+            Vector2 targetPos = new Vector2(Mathf.Clamp(unclampedPos.x, -clamper, clamper), Mathf.Clamp(unclampedPos.y, -clamper, clamper));
             
             float posSpeed = (lastPos - targetPos).magnitude / (30 * Time.deltaTime);
             
@@ -1588,13 +1587,13 @@ namespace DigitalColoring
             if (eventData.pointerId == 1)
             {
                 twoFingerDrag = true;
-                Vector2 screenPoints = new Vector2((Input.GetTouch(0).position.x + Input.GetTouch(1).position.x) / 2f, (Input.GetTouch(0).position.y + Input.GetTouch(1).position.y) / 2f);
-                Vector2 pivots;
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(GameObject.Find("Canvas").transform as RectTransform, screenPoints, Camera.main, out pivots);
+                Vector2 screenMidpoint = new Vector2((Input.GetTouch(0).position.x + Input.GetTouch(1).position.x) / 2f, (Input.GetTouch(0).position.y + Input.GetTouch(1).position.y) / 2f);
+                Vector2 midpointPivot;
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(GameObject.Find("Canvas").transform as RectTransform, screenMidpoint, Camera.main, out midpointPivot);
                 // The offset from the finger midpoint to the board centre is stored in unscaled
                 // units so that Update can rescale it as the zoom changes. Pointer id 1 is taken
                 // as the second finger going down.
-                twoFingerDragOffset = (coloringBoard.GetComponent<RectTransform>().anchoredPosition-(pivots-Vector2.zero))/ coloringBoard.localScale.x;
+                twoFingerDragOffset = (coloringBoard.GetComponent<RectTransform>().anchoredPosition-(midpointPivot-Vector2.zero))/ coloringBoard.localScale.x;
             }
         }
 
