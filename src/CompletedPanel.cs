@@ -360,24 +360,24 @@ namespace DigitalColoring
                 {
                     // Stale IDs are gathered into a separate list first, because removing them
                     // from List_HistoricalColoring while the foreach walks it would throw.
-                    List<int> list = new List<int>();
+                    List<int> staleIds = new List<int>();
                     foreach (int id in curTextureItem.HistoricalObj.List_HistoricalColoring)
                     {
                         if (curTextureItem.textureInfo.ContainsPartId(id))
                         {
                             continue;
                         }
-                        list.Add(id);
+                        staleIds.Add(id);
                     }
-                    if (list.Count > 0)
+                    if (staleIds.Count > 0)
                     {
                         Debug.Log("历史记录与当前textureinfo存在不匹配");
-                        foreach (int id in list)
+                        foreach (int id in staleIds)
                         {
                             curTextureItem.HistoricalObj.List_HistoricalColoring.Remove(id);
                         }
-                        list.Clear();
-                        list = null;
+                        staleIds.Clear();
+                        staleIds = null;
                     }
                 }
             }
@@ -389,32 +389,32 @@ namespace DigitalColoring
 
             foreach (int id in curTextureItem.HistoricalObj.List_HistoricalColoring)
             {
-                Part p = null;
+                Part matchedPart = null;
                 foreach (Part part in curTextureItem.textureInfo.PartsList)
                 {
                     if (part.PartId.Equals(id))
                     {
-                        p = part;
+                        matchedPart = part;
                         break;
                     }
                 }
-                if (p == null)
+                if (matchedPart == null)
                 {
                     continue;
                 }
                 yield return new WaitForEndOfFrame();
                 if (!curTextureItem.isPureVector)
                 {
-                    foreach (Vec2 index_coloring in p.PixelsVectors)
+                    foreach (Vec2 index_coloring in matchedPart.PixelsVectors)
                     {
                         // Texture data is RGBA8 row-major, so a pixel's first byte is (y * width +
                         // x) * 4. For example, x = 3, y = 2 on a width of 100 gives (200 + 3) * 4
                         // = 812.
                         int index = (index_coloring.y * curTextureItem.textureInfo.TexWidth + index_coloring.x) * 4;
-                        pixels_coloring[index] = p.PartColor.r;
-                        pixels_coloring[index + 1] = p.PartColor.g;
-                        pixels_coloring[index + 2] = p.PartColor.b;
-                        pixels_coloring[index + 3] = p.PartColor.a;
+                        pixels_coloring[index] = matchedPart.PartColor.r;
+                        pixels_coloring[index + 1] = matchedPart.PartColor.g;
+                        pixels_coloring[index + 2] = matchedPart.PartColor.b;
+                        pixels_coloring[index + 3] = matchedPart.PartColor.a;
                     }
                     // The whole buffer is re-uploaded after every part, so this costs width *
                     // height * 4 bytes per part. For a 1024 x 1024 picture that is 4 MB per step.
@@ -431,11 +431,11 @@ namespace DigitalColoring
                 }
                 else
                 {//pureVector
-                    p.Geom.Color = p.PartColor;
+                    matchedPart.Geom.Color = matchedPart.PartColor;
                     // Geometry is grouped ten to a mesh filter, so GeomIndex 0 to 9 refresh filter
                     // 0 and GeomIndex 23 refreshes filter 2. Only that one mesh is rebuilt, not
                     // all of them.
-                    int vmIndex = Mathf.FloorToInt(p.GeomIndex / 10f);
+                    int vmIndex = Mathf.FloorToInt(matchedPart.GeomIndex / 10f);
                     VectorUtils.FillMesh(list_meshFilter[vmIndex].mesh, curTextureItem.textureInfo.List_PureVectorGeometrys[vmIndex], 1.0f);
                 }
                 yield return new WaitForEndOfFrame();
@@ -502,24 +502,24 @@ namespace DigitalColoring
                 }
                 else if (curTextureItem.HistoricalObj.List_HistoricalColoring.Count > curTextureItem.textureInfo.PartsList.Count)
                 {
-                    List<int> list = new List<int>();
+                    List<int> staleIds = new List<int>();
                     foreach (int id in curTextureItem.HistoricalObj.List_HistoricalColoring)
                     {
                         if (curTextureItem.textureInfo.ContainsPartId(id))
                         {
                             continue;
                         }
-                        list.Add(id);
+                        staleIds.Add(id);
                     }
-                    if (list.Count > 0)
+                    if (staleIds.Count > 0)
                     {
                         Debug.Log("历史记录与当前textureinfo存在不匹配");
-                        foreach (int id in list)
+                        foreach (int id in staleIds)
                         {
                             curTextureItem.HistoricalObj.List_HistoricalColoring.Remove(id);
                         }
-                        list.Clear();
-                        list = null;
+                        staleIds.Clear();
+                        staleIds = null;
                     }
                 }
             }
@@ -529,33 +529,33 @@ namespace DigitalColoring
             // the replay got.
             foreach (int id in curTextureItem.HistoricalObj.List_HistoricalColoring)
             {
-                Part p = null;
+                Part matchedPart = null;
                 foreach (Part part in curTextureItem.textureInfo.PartsList)
                 {
                     if (part.PartId.Equals(id))
                     {
-                        p = part;
+                        matchedPart = part;
                         break;
                     }
                 }
-                if (p == null)
+                if (matchedPart == null)
                 {
                     continue;
                 }
                 if (!curTextureItem.isPureVector)
                 {
-                    foreach (Vec2 index_coloring in p.PixelsVectors)
+                    foreach (Vec2 index_coloring in matchedPart.PixelsVectors)
                     {
                         int index = (index_coloring.y * curTextureItem.textureInfo.TexWidth + index_coloring.x) * 4;
-                        pixels_coloring[index] = p.PartColor.r;
-                        pixels_coloring[index + 1] = p.PartColor.g;
-                        pixels_coloring[index + 2] = p.PartColor.b;
-                        pixels_coloring[index + 3] = p.PartColor.a;
+                        pixels_coloring[index] = matchedPart.PartColor.r;
+                        pixels_coloring[index + 1] = matchedPart.PartColor.g;
+                        pixels_coloring[index + 2] = matchedPart.PartColor.b;
+                        pixels_coloring[index + 3] = matchedPart.PartColor.a;
                     }
                 }
                 else
                 {//pureVector
-                    p.Geom.Color = p.PartColor;
+                    matchedPart.Geom.Color = matchedPart.PartColor;
                 }
             }
             if (!curTextureItem.isPureVector)
@@ -867,8 +867,7 @@ namespace DigitalColoring
         {
             HideNormalPanel();
             string progress;
-            bool isCompleted = curTextureItem.ThisPuzzle.IsCompleted(out progress);
-            if (isCompleted)
+            if (curTextureItem.ThisPuzzle.IsCompleted(out progress))
             {
                 ShowPuzzleDonePanel();
             }
@@ -942,8 +941,7 @@ namespace DigitalColoring
                     {
                         AndroidJavaObject jo = jc.CallStatic<AndroidJavaObject>("CreateInstance");
                         jo.Call("setContext", activity);
-                        string folderPath = jo.Call<string>("returnGalleryFolder");
-                        return folderPath;
+                        return jo.Call<string>("returnGalleryFolder");
                     }
                 }
             }

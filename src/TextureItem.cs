@@ -54,8 +54,8 @@ namespace DigitalColoring
                 {
                     // Whole days since the picture was added, truncated. The badge shows only in
                     // the first 24 hours; at 23 hours this is 0, at 25 hours it is 1.
-                    int days2 = (DateTime.Now - addImgDate).Days;
-                    if (days2 < 1)//如果添加时间超过1天，取消new显示
+                    int daysSinceAdded = (DateTime.Now - addImgDate).Days;
+                    if (daysSinceAdded < 1)//如果添加时间超过1天，取消new显示
                     {
                         isShowNewImg = true;
                     }
@@ -126,8 +126,8 @@ namespace DigitalColoring
                 }
                 else
                 {
-                    int days2 = (DateTime.Now - addImgDate).Days;
-                    if (days2 < 1)//如果添加时间超过1天，取消new显示
+                    int daysSinceAdded = (DateTime.Now - addImgDate).Days;
+                    if (daysSinceAdded < 1)//如果添加时间超过1天，取消new显示
                     {
                         isShowNewImg = true;
                     }
@@ -239,9 +239,9 @@ namespace DigitalColoring
             // The bounds are half of the tile size: 925 * 0.5 = 462.5 for index 0, and 460 / 2 =
             // 230 for the rest.
             ActivityAlbumRectXMin = index == 0 ? -462.5f : -230;
-            ActivityAlbumRectXMax = index == 0 ? 925 * 0.5f : 230;
+            ActivityAlbumRectXMax = index == 0 ? activityAlbumSize0 * 0.5f : 230;
             ActivityAlbumRectYMin = index == 0 ? -462.5f : -230;
-            ActivityAlbumRectYMax = index == 0 ? 925 * 0.5f : 230;
+            ActivityAlbumRectYMax = index == 0 ? activityAlbumSize0 * 0.5f : 230;
         }
 
         public void SetThisAlbum(Album album)
@@ -812,9 +812,9 @@ namespace DigitalColoring
                     {
                         // Colorful pictures load only from the server: the JSON zip plus a recolor
                         // PNG.
-                        string path1 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Json/{1}.zip", textureInfoFolderName, textureInfoName);
-                        string path3 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Recolor/{1}.png", textureInfoFolderName, textureInfoName);
-                        GlobalControl.Instance.LoadColorfulTextureInfo(path1, path3,
+                        string path_serverJson = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Json/{1}.zip", textureInfoFolderName, textureInfoName);
+                        string path_serverRecolorPng = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Recolor/{1}.png", textureInfoFolderName, textureInfoName);
+                        GlobalControl.Instance.LoadColorfulTextureInfo(path_serverJson, path_serverRecolorPng,
                             (error, json, colorfulPng) =>
                             {
                                 if (!string.IsNullOrEmpty(error))
@@ -837,10 +837,10 @@ namespace DigitalColoring
                 {
                     // Pure vector pictures need three server files: the JSON zip, the SVG zip and
                     // the recolor PNG.
-                    string path1 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Json/{1}.zip", textureInfoFolderName, textureInfoName);
-                    string path2 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/SVG/{1}.zip", textureInfoFolderName, textureInfoName);
-                    string path3 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Recolor/{1}.png", textureInfoFolderName, textureInfoName);
-                    GlobalControl.Instance.LoadPureVectorTextureInfo(path1, path2, path3, (error, json, svgtext, recolorPng) =>
+                    string path_serverJson = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Json/{1}.zip", textureInfoFolderName, textureInfoName);
+                    string path_serverSvg = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/SVG/{1}.zip", textureInfoFolderName, textureInfoName);
+                    string path_serverRecolorPng = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Recolor/{1}.png", textureInfoFolderName, textureInfoName);
+                    GlobalControl.Instance.LoadPureVectorTextureInfo(path_serverJson, path_serverSvg, path_serverRecolorPng, (error, json, svgtext, recolorPng) =>
                     {
                         if (!string.IsNullOrEmpty(error))
                             Debug.LogError(error);
@@ -889,10 +889,10 @@ namespace DigitalColoring
                 if (!isColorful)
                 {
                     // Only plain pictures try a bundled local JSON before the server zip.
-                    string path1 = string.Format("Album/{0}/Json/{1}", textureInfoFolderName, textureInfoName);
-                    string path2 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Json/{1}.zip", textureInfoFolderName, textureInfoName);
-                    Debug.Log(path2);
-                    GlobalControl.Instance.LoadTextureInfo(path1, path2, (error, textureinfoJson) =>
+                    string path_localJson = string.Format("Album/{0}/Json/{1}", textureInfoFolderName, textureInfoName);
+                    string path_serverJson = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Json/{1}.zip", textureInfoFolderName, textureInfoName);
+                    Debug.Log(path_serverJson);
+                    GlobalControl.Instance.LoadTextureInfo(path_localJson, path_serverJson, (error, textureinfoJson) =>
                     {
                         if (!string.IsNullOrEmpty(error))
                         {
@@ -908,9 +908,9 @@ namespace DigitalColoring
                 }
                 else
                 {
-                    string path1 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Json/{1}.zip", textureInfoFolderName, textureInfoName);
-                    string path3 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Recolor/{1}.png", textureInfoFolderName, textureInfoName);
-                    GlobalControl.Instance.LoadColorfulTextureInfo(path1, path3, (error, json, colorfulPng) =>
+                    string path_serverJson = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Json/{1}.zip", textureInfoFolderName, textureInfoName);
+                    string path_serverRecolorPng = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Recolor/{1}.png", textureInfoFolderName, textureInfoName);
+                    GlobalControl.Instance.LoadColorfulTextureInfo(path_serverJson, path_serverRecolorPng, (error, json, colorfulPng) =>
                     {
                         if (!string.IsNullOrEmpty(error))
                         {
@@ -929,10 +929,10 @@ namespace DigitalColoring
             }
             else
             {
-                string path1 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Json/{1}.zip", textureInfoFolderName, textureInfoName);
-                string path2 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/SVG/{1}.zip", textureInfoFolderName, textureInfoName);
-                string path3 = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Recolor/{1}.png", textureInfoFolderName, textureInfoName);
-                GlobalControl.Instance.LoadPureVectorTextureInfo(path1, path2, path3, (error, json, svgtext, recolorPng) =>
+                string path_serverJson = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Json/{1}.zip", textureInfoFolderName, textureInfoName);
+                string path_serverSvg = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/SVG/{1}.zip", textureInfoFolderName, textureInfoName);
+                string path_serverRecolorPng = string.Format("https://coloring-assets.example/V2/TextureInfoFolder_v4/{0}/Recolor/{1}.png", textureInfoFolderName, textureInfoName);
+                GlobalControl.Instance.LoadPureVectorTextureInfo(path_serverJson, path_serverSvg, path_serverRecolorPng, (error, json, svgtext, recolorPng) =>
                 {
                     if (!string.IsNullOrEmpty(error))
                     {
