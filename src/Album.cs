@@ -150,22 +150,22 @@ namespace DigitalColoring
                         ActivityAlbumNode.gameObject.SetActive(Dict_ActivityAlbumTextureItem.Count > 0);
 
                         //将当天限免的插图放到前面
-                        List<string> temlist = new List<string>();
+                        List<string> textureInfoNamesCopy = new List<string>();
                         // The names are iterated over a copy because the loop below removes and
                         // reinserts entries in the live list.
                         foreach (var item in List_ActivityAlbumTextureInfoName)
                         {
-                            temlist.Add(item); 
+                            textureInfoNamesCopy.Add(item); 
                         }
-                        foreach (var temvalue in temlist)
+                        foreach (var textureInfoName in textureInfoNamesCopy)
                         {
-                            TextureItem textureItem = Dict_ActivityAlbumTextureItem[temvalue];
+                            TextureItem textureItem = Dict_ActivityAlbumTextureItem[textureInfoName];
                             if (textureItem.isCurrentDateFree)
                             {
-                                List_ActivityAlbumTextureInfoName.Remove(temvalue);
+                                List_ActivityAlbumTextureInfoName.Remove(textureInfoName);
                                 // Each free item is moved to the front in turn, so several free
                                 // items end up in reverse of their original order.
-                                List_ActivityAlbumTextureInfoName.Insert(0, temvalue);
+                                List_ActivityAlbumTextureInfoName.Insert(0, textureInfoName);
                             }
 
                         }

@@ -107,17 +107,17 @@ namespace DigitalColoring
         {
             JsonData jsonData = JsonMapper.ToObject(json);
 
-            // Counts the entries because JsonData offers no length through this loop; i ends as
+            // Counts the entries because JsonData offers no length through this loop; itemCount ends as
             // the item count.
-            int i = 0;
+            int itemCount = 0;
             foreach(JsonData textureItem in jsonData["TextureItems"])
             {
-                i++;
+                itemCount++;
             }
 
-            Debug.Log(jsonData[0][0] + ":" + i);
+            Debug.Log(jsonData[0][0] + ":" + itemCount);
             //从后往前
-            for (int j = i-1; j >= 0; --j)
+            for (int j = itemCount-1; j >= 0; --j)
             {
                 JsonData item = jsonData["TextureItems"][j];
 
@@ -131,13 +131,13 @@ namespace DigitalColoring
                 // isLock and isNew are required and must be JSON booleans, or the cast throws; the
                 // other flags default to false when absent.
                 bool isLock = (bool)item["isLock"];
-                bool isNewInt = (bool)item["isNew"];
+                bool isNew = (bool)item["isNew"];
                 bool isPureVector = item.Keys.Contains("isPureVector") ?(bool)item["isPureVector"]:false;
                 bool isColorful = item.Keys.Contains("isColorful")?(bool)item["isColorful"] : false;
                 string eventDate = item.Keys.Contains("eventDate") ? item["eventDate"].ToString() : null;
                 string currentDate = item.Keys.Contains("currentDate") ? item["currentDate"].ToString() : null;
 
-                TextureItem textureItemNew = new TextureItem(albumName, albumFolderName, textureInfoName, isLock, isNewInt, isPureVector, isColorful, eventDate, currentDate);
+                TextureItem textureItemNew = new TextureItem(albumName, albumFolderName, textureInfoName, isLock, isNew, isPureVector, isColorful, eventDate, currentDate);
 
                 textureItemNew.SetThisAlbum(album);
 
@@ -155,11 +155,11 @@ namespace DigitalColoring
                 else
                 {
                     Album activityAlbum = null;
-                    foreach (Album album2 in globalControl.GetAlbumDict().Values)
+                    foreach (Album candidateAlbum in globalControl.GetAlbumDict().Values)
                     {
-                        if (album2.albumType == AlbumType.ActivityAlbum)
+                        if (candidateAlbum.albumType == AlbumType.ActivityAlbum)
                         {
-                            activityAlbum = album2;
+                            activityAlbum = candidateAlbum;
                             break;
                         }
                     }
@@ -198,7 +198,7 @@ namespace DigitalColoring
             }
 
             //content大小设置
-            album.NormalPanel_Scroll_NormalAlbum.content.sizeDelta = new Vector2(album.NormalPanel_Scroll_NormalAlbum.content.sizeDelta.x, album.Dict_TextureItem.Count % 2 == 0 ? 60 + ((album.Dict_TextureItem.Count / 2) * 500) + (album.Dict_TextureItem.Count / 2 - 1) * 20 : 60 + ((album.Dict_TextureItem.Count / 2) + 1) * 500 + ((album.Dict_TextureItem.Count / 2) + 1 - 1) * 20);
+            album.NormalPanel_Scroll_NormalAlbum.content.sizeDelta = new Vector2(album.NormalPanel_Scroll_NormalAlbum.content.sizeDelta.x, album.Dict_TextureItem.Count % 2 == 0 ? 60 + ((album.Dict_TextureItem.Count / 2) * TextureItem.normalAlbumSize) + (album.Dict_TextureItem.Count / 2 - 1) * TextureItem.normalAlbumSpacing : 60 + ((album.Dict_TextureItem.Count / 2) + 1) * TextureItem.normalAlbumSize + ((album.Dict_TextureItem.Count / 2) + 1 - 1) * TextureItem.normalAlbumSpacing);
 
         }
 
@@ -232,17 +232,17 @@ namespace DigitalColoring
                 album.List_ThemeItemName.Add(themeItem.themeName);
             }
             
-            foreach(ThemeItem themeItem2 in album.Dict_ThemeItem.Values)
+            foreach(ThemeItem themeItem in album.Dict_ThemeItem.Values)
             {
-                int index = album.List_ThemeItemName.IndexOf(themeItem2.themeName);
+                int index = album.List_ThemeItemName.IndexOf(themeItem.themeName);
                 // One column, each theme 453 below the last: index 2 sits at y -(236+906)=-1142.
-                themeItem2.ThemeAnchoredPosition = new Vector2(540, -(236 + (index*453)));
+                themeItem.ThemeAnchoredPosition = new Vector2(540, -(236 + (index*453)));
                 
                 GameObject item_Theme = globalControl.Spawn("SelectionPrefabs/item_Theme", album.ThemesPanel_Scroll_Themes.content);
                 (item_Theme.transform as RectTransform).anchorMin = TextureItem.normalAlbumAnchors;
                 (item_Theme.transform as RectTransform).anchorMax = TextureItem.normalAlbumAnchors;
-                (item_Theme.transform as RectTransform).anchoredPosition = themeItem2.ThemeAnchoredPosition;
-                themeItem2.ThemeLocalPosition = (item_Theme.transform as RectTransform).localPosition;
+                (item_Theme.transform as RectTransform).anchoredPosition = themeItem.ThemeAnchoredPosition;
+                themeItem.ThemeLocalPosition = (item_Theme.transform as RectTransform).localPosition;
                 globalControl.UnSpawn(item_Theme);
             }
 
@@ -327,7 +327,7 @@ namespace DigitalColoring
             }
 
             //content大小设置
-            album.DiscoverPanel_Scroll_Puzzles.content.sizeDelta = new Vector2(60 + ((album.Dict_PuzzleItem.Count) * (925)) + (album.Dict_PuzzleItem.Count - 1) * 20, album.DiscoverPanel_Scroll_Puzzles.content.sizeDelta.y);
+            album.DiscoverPanel_Scroll_Puzzles.content.sizeDelta = new Vector2(60 + ((album.Dict_PuzzleItem.Count) * (PuzzleItem.puzzleSize)) + (album.Dict_PuzzleItem.Count - 1) * PuzzleItem.puzzleSpacing, album.DiscoverPanel_Scroll_Puzzles.content.sizeDelta.y);
 
         }
 
@@ -349,11 +349,11 @@ namespace DigitalColoring
                 string albumFolderName = puzzleItem.albumFolderName + "/" + puzzleItem.puzzleFolderName;
                 string textureInfoName = item["name"].ToString();
                 bool isLock = (bool)item["isLock"];
-                bool isNewInt = (bool)item["isNew"];
+                bool isNew = (bool)item["isNew"];
                 bool isPureVector = item.Keys.Contains("isPureVector") ? (bool)item["isPureVector"] : false;
                 bool isColorful = item.Keys.Contains("isColorful")?(bool)item["isColorful"] : false;
 
-                TextureItem textureItemNew = new TextureItem(albumName, albumFolderName, textureInfoName, isLock, isNewInt, isPureVector, isColorful);
+                TextureItem textureItemNew = new TextureItem(albumName, albumFolderName, textureInfoName, isLock, isNew, isPureVector, isColorful);
 
                 textureItemNew.SetThisPuzzle(puzzleItem);
 
@@ -381,11 +381,11 @@ namespace DigitalColoring
                 string albumFolderName = album.albumFolderName;
                 string textureInfoName = item["name"].ToString();
                 bool isLock = (bool)item["isLock"];
-                bool isNewInt = (bool)item["isNew"];
+                bool isNew = (bool)item["isNew"];
                 bool isPureVector = item.Keys.Contains("isPureVector") ? (bool)item["isPureVector"] : false;
                 bool isColorful = item.Keys.Contains("isColorful") ? (bool)item["isColorful"] : false;
 
-                TextureItem textureItemNew = new TextureItem(albumName, albumFolderName, textureInfoName, isLock, isNewInt, isPureVector, isColorful);
+                TextureItem textureItemNew = new TextureItem(albumName, albumFolderName, textureInfoName, isLock, isNew, isPureVector, isColorful);
 
                 album.Dict_FeaturedAlbumTextureItem.Add(textureItemNew.textureInfoName, textureItemNew);
 
@@ -399,7 +399,7 @@ namespace DigitalColoring
             {
                 int index = album.List_FeaturedAlbumTextureInfoName.IndexOf(textureItemNew.textureInfoName);
                 // Featured pictures sit in one row 480 apart with no gap; index 2 is at x 1230.
-                textureItemNew.FeaturedAlbumAnchoredPosition = new Vector2(270 + (index) * (480+0), 0);
+                textureItemNew.FeaturedAlbumAnchoredPosition = new Vector2(270 + (index) * (TextureItem.featuredAlbumSize+TextureItem.featuredAlbumSpacing), 0);
 
                 GameObject featuredItem = globalControl.Spawn("SelectionPrefabs/item_Texture", album.DiscoverPanel_Scroll_Featured.content);
                 (featuredItem.transform as RectTransform).anchorMin = TextureItem.featuredAlbumAnchors;
@@ -410,7 +410,7 @@ namespace DigitalColoring
             }
 
             //content大小设置
-            album.DiscoverPanel_Scroll_Featured.content.sizeDelta = new Vector2(60 + ((album.Dict_FeaturedAlbumTextureItem.Count) * (480)) + (album.Dict_FeaturedAlbumTextureItem.Count - 1) * 0, album.DiscoverPanel_Scroll_Featured.content.sizeDelta.y);
+            album.DiscoverPanel_Scroll_Featured.content.sizeDelta = new Vector2(60 + ((album.Dict_FeaturedAlbumTextureItem.Count) * (TextureItem.featuredAlbumSize)) + (album.Dict_FeaturedAlbumTextureItem.Count - 1) * TextureItem.featuredAlbumSpacing, album.DiscoverPanel_Scroll_Featured.content.sizeDelta.y);
         }
 
         /// <summary>
@@ -420,8 +420,7 @@ namespace DigitalColoring
         /// <returns></returns>
         public TextureInfo ParseTextureInfo(string json)
         {
-            TextureInfo textureInfo = JsonMapper.ToObject<TextureInfo>(json);
-            return textureInfo;
+            return JsonMapper.ToObject<TextureInfo>(json);
         }
 
         /// <summary>
@@ -448,8 +447,7 @@ namespace DigitalColoring
         /// <returns></returns>
         public HistoricalObject ParseHistoricalObject(string json)
         {
-            HistoricalObject textureInfo = JsonMapper.ToObject<HistoricalObject>(json);
-            return textureInfo;
+            return JsonMapper.ToObject<HistoricalObject>(json);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace DigitalColoring
         private const string addPropsCountKey = "AddPropsCountKey";
         private const string numberOfDiamondsKey = "NumberOfDiamonds";
         private const string addDiamondsCountKey = "AddDiamondsCountKey";
-        private const string signInDateKey = "SignInData";
+        private const string signInDataKey = "SignInData";
         private const string themePurchasedKey = "ThemePurchased_{0}";
         private const string isActivityPuzzlesFirstDoneKey = "IsActivityPuzzlesFirstDone_{0}";
         private const string activityPuzzlesDataKey = "ActivityPuzzlesData_{0}";
@@ -244,11 +244,11 @@ namespace DigitalColoring
         {
             // The record is "<date>,<signed bool>,<streak day>". null means the player has never
             // signed in.
-            if (!PlayerPrefs.HasKey(signInDateKey))
+            if (!PlayerPrefs.HasKey(signInDataKey))
             {
                 return null;
             }
-            return PlayerPrefs.GetString(signInDateKey);
+            return PlayerPrefs.GetString(signInDataKey);
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace DigitalColoring
             // Callers must check IsSignIn first so that a day is not counted twice.
             IsSignIn(out int lastDay);
             string data = DateTime.Now.ToString() + "," + Convert.ToString(true) + "," + (lastDay + 1);
-            PlayerPrefs.SetString(signInDateKey, data);
+            PlayerPrefs.SetString(signInDataKey, data);
             return lastDay + 1;
         }
 

@@ -267,11 +267,11 @@ namespace DigitalColoring
             }
 
             yield return null;
-            string md5str1 = GetMd5String(path_colorful);
+            string colorfulMd5Str = GetMd5String(path_colorful);
 
-            if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, md5str1)))
+            if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, colorfulMd5Str)))
             {
-                string filePath = "file:///" + System.IO.Path.Combine(cachePath, md5str1);
+                string filePath = "file:///" + System.IO.Path.Combine(cachePath, colorfulMd5Str);
                 using UnityWebRequest www = UnityWebRequest.Get(filePath);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
@@ -301,7 +301,7 @@ namespace DigitalColoring
                         System.IO.Directory.CreateDirectory(cachePath);
                     }
                     // The image bytes are cached raw because the image is not zipped.
-                    System.IO.File.WriteAllBytes(System.IO.Path.Combine(cachePath, md5str1), www.downloadHandler.data);
+                    System.IO.File.WriteAllBytes(System.IO.Path.Combine(cachePath, colorfulMd5Str), www.downloadHandler.data);
 
                     callBack.Invoke(null, json, www.downloadHandler.data);
                 }
@@ -404,12 +404,12 @@ namespace DigitalColoring
             // Each earlier step finished with a cache write or an early exit, so json is always
             // assigned by this point.
             yield return null;
-            string md5Str1 = GetMd5String(path_svg);
+            string svgMd5Str = GetMd5String(path_svg);
 
             string svgtext;
-            if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, md5Str1)))
+            if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, svgMd5Str)))
             {
-                string filePath = "file:///" + System.IO.Path.Combine(cachePath, md5Str1);
+                string filePath = "file:///" + System.IO.Path.Combine(cachePath, svgMd5Str);
                 using UnityWebRequest www = UnityWebRequest.Get(filePath);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
@@ -478,16 +478,16 @@ namespace DigitalColoring
                     {
                         System.IO.Directory.CreateDirectory(cachePath);
                     }
-                    System.IO.File.WriteAllText(System.IO.Path.Combine(cachePath, md5Str1), svgtext);
+                    System.IO.File.WriteAllText(System.IO.Path.Combine(cachePath, svgMd5Str), svgtext);
                 }
             }
 
             yield return null;
-            string md5str2 = GetMd5String(path_recolor);
+            string recolorMd5Str = GetMd5String(path_recolor);
 
-            if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, md5str2)))
+            if (System.IO.File.Exists(System.IO.Path.Combine(cachePath, recolorMd5Str)))
             {
-                string filePath = "file:///" + System.IO.Path.Combine(cachePath, md5str2);
+                string filePath = "file:///" + System.IO.Path.Combine(cachePath, recolorMd5Str);
                 using UnityWebRequest www = UnityWebRequest.Get(filePath);
                 yield return www.SendWebRequest();
                 if (www.isHttpError || www.isNetworkError)
@@ -514,7 +514,7 @@ namespace DigitalColoring
                     {
                         System.IO.Directory.CreateDirectory(cachePath);
                     }
-                    System.IO.File.WriteAllBytes(System.IO.Path.Combine(cachePath, md5str2), www.downloadHandler.data);
+                    System.IO.File.WriteAllBytes(System.IO.Path.Combine(cachePath, recolorMd5Str), www.downloadHandler.data);
 
                     callBack.Invoke(null, json, svgtext, www.downloadHandler.data);
                 }
