@@ -48,8 +48,8 @@ namespace DigitalColoring
         {
             // The stored file name is the MD5 of the whole would-be path, not of the bare name, so
             // changing the folder layout or persistentDataPath orphans every existing save.
-            string path2 = string.Format("{0}/Historical/Json/{1}", Application.persistentDataPath, textureInfoName);
-            string md5 = GetMd5String(path2);
+            string fullPath = string.Format("{0}/Historical/Json/{1}", Application.persistentDataPath, textureInfoName);
+            string md5 = GetMd5String(fullPath);
 
             string savePath = string.Format("{0}/Historical/Json/{1}", Application.persistentDataPath, md5);
 
@@ -192,7 +192,7 @@ namespace DigitalColoring
                 {
                     // Bilinear sampling at normalised coordinates needs the source texture to be
                     // readable on the CPU.
-                    Color color = texture2D.GetPixelBilinear((float)i / (float)width, (float)j / (float)height);
+                    Color color = texture2D.GetPixelBilinear((float)i / width, (float)j / height);
                     texture2D_Smaller.SetPixel(i, j, color);
                 }
             }
@@ -344,12 +344,12 @@ namespace DigitalColoring
             if (File.Exists(md5FullName))
                 File.Delete(md5FullName);
 
-            string fullName2 = string.Format("{0}/Historical/Picture/{1}", Application.persistentDataPath, textureInfoName);
-            string md5Name2 = GetMd5String(fullName2);
-            string md5FullName2 = string.Format("{0}/Historical/Picture/{1}", Application.persistentDataPath, md5Name2);
+            string pictureFullName = string.Format("{0}/Historical/Picture/{1}", Application.persistentDataPath, textureInfoName);
+            string pictureMd5Name = GetMd5String(pictureFullName);
+            string pictureMd5FullName = string.Format("{0}/Historical/Picture/{1}", Application.persistentDataPath, pictureMd5Name);
 
-            if (File.Exists(md5FullName2))
-                File.Delete(md5FullName2);
+            if (File.Exists(pictureMd5FullName))
+                File.Delete(pictureMd5FullName);
         }
 
         /// <summary>

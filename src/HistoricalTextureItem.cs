@@ -71,9 +71,9 @@ namespace DigitalColoring
             textureItemGameObject.GetComponent<Button>().onClick.AddListener(HistoricalTextureItemClick);
 
             //设置具体参数
-            string hcLocalFilePath = string.Format("Album/{0}/LineDraft/{1}", historicalObject.TextureInfoFolderName, historicalObject.TextureInfoName);
-            string hcWebFilePath = string.Format("https://assets.example/TextureInfoFolder_v2/{0}/LineDraft/{1}.png", historicalObject.TextureInfoFolderName, historicalObject.TextureInfoName);
-            GlobalControl.Instance.LoadLineDarft(hcLocalFilePath, hcWebFilePath, LoadLineDarftCallBack);
+            string lineDraftLocalFilePath = string.Format("Album/{0}/LineDraft/{1}", historicalObject.TextureInfoFolderName, historicalObject.TextureInfoName);
+            string lineDraftWebFilePath = string.Format("https://assets.example/TextureInfoFolder_v2/{0}/LineDraft/{1}.png", historicalObject.TextureInfoFolderName, historicalObject.TextureInfoName);
+            GlobalControl.Instance.LoadLineDarft(lineDraftLocalFilePath, lineDraftWebFilePath, LoadLineDarftCallBack);
 
             //设置历史颜色作品
             GlobalControl.Instance.LoadHistoricalColoring(historicalObject.TextureInfoName, LoadHistoricalColoringCallBack);
@@ -145,7 +145,7 @@ namespace DigitalColoring
             //添加进度显示
             (textureItemGameObject.transform.Find("img_ColoringProgressBg")).gameObject.SetActive(!string.IsNullOrEmpty(historicalObject.ColoringProgress));
             (textureItemGameObject.transform.Find("img_ColoringProgressBg/text_ColoringProgress")).GetComponent<Text>().text = historicalObject.ColoringProgress;
-            (textureItemGameObject.transform.Find("img_ColoringProgressBg/img_ColoringProgress")).GetComponent<Image>().fillAmount = string.IsNullOrEmpty(historicalObject.ColoringProgress) ? 0.0f : float.Parse(historicalObject.ColoringProgress.Replace("%", string.Empty)) * 1.0f * 0.01f;
+            (textureItemGameObject.transform.Find("img_ColoringProgressBg/img_ColoringProgress")).GetComponent<Image>().fillAmount = string.IsNullOrEmpty(historicalObject.ColoringProgress) ? 0.0f : float.Parse(historicalObject.ColoringProgress.Replace("%", string.Empty)) * 0.01f;
             (textureItemGameObject.transform.Find("img_ColoringProgressBg/img_Completed")).gameObject.SetActive("100%".Equals(historicalObject.ColoringProgress));
             (textureItemGameObject.transform.Find("img_NewIcon")).gameObject.SetActive(false);//暂时关闭NewIcon
         }

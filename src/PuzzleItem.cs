@@ -242,7 +242,7 @@ namespace DigitalColoring
 
         public static readonly Vector2 puzzleAnchors_showAlone = new Vector2(0.5f, 1);
 
-        public void ActivityPuzzleItemShow(Transform puzzleItemGameObject)
+        public void ActivityPuzzleItemShow(Transform puzzleItemTransform)
         {
             if (!this.isImagesJsonLoaded || this.isPuzzleItemShow)
             {
@@ -250,7 +250,7 @@ namespace DigitalColoring
             }
 
             this.isPuzzleItemShow = true;
-            this.puzzleItemGameObject = puzzleItemGameObject.gameObject;
+            this.puzzleItemGameObject = puzzleItemTransform.gameObject;
 
             int receivedCount;
             // receivedCount comes back through the out parameter; the bool tells whether claiming
@@ -258,17 +258,17 @@ namespace DigitalColoring
             bool isReceivePuzzle = GlobalControl.Instance.IsReceivePuzzle(this.eventStartDate, this.eventEndDate, out receivedCount);
             if (!isReceivePuzzle)
             {
-                puzzleItemGameObject.Find("mask/node_receive").gameObject.SetActive(true);
+                puzzleItemTransform.Find("mask/node_receive").gameObject.SetActive(true);
 
                 // This listener is added on every show while unclaimed and is not removed by
                 // ActivityPuzzleItemHide, so listeners stack on the reused button. After claiming,
                 // the hide/show pair rebuilds the covers from the new receivedCount.
-                puzzleItemGameObject.GetComponent<Button>().onClick.AddListener(() =>
+                puzzleItemTransform.GetComponent<Button>().onClick.AddListener(() =>
                 {
                     GlobalControl.Instance.ReceivePuzzle(this.eventStartDate, this.eventEndDate);
 
                     ActivityPuzzleItemHide();
-                    ActivityPuzzleItemShow(puzzleItemGameObject);
+                    ActivityPuzzleItemShow(puzzleItemTransform);
                 });
             }
 
@@ -276,14 +276,14 @@ namespace DigitalColoring
             {
                 TextureItem textureItem = Dict_PuzzleTextureItem[List_PuzzleTextureInfoName[i]];
 
-                var go_mask = puzzleItemGameObject.Find("mask").GetChild(i).gameObject;
+                var go_tile = puzzleItemTransform.Find("mask").GetChild(i).gameObject;
 
                 // Tile i stays covered while i is greater than receivedCount, so tiles 0 through
                 // receivedCount are open; with receivedCount 2, tiles 0, 1 and 2 show and tile 3
                 // onward stays covered.
-                go_mask.transform.Find("node_puzzle").gameObject.SetActive(i > receivedCount);
+                go_tile.transform.Find("node_puzzle").gameObject.SetActive(i > receivedCount);
 
-                textureItem.ActivityPuzzleItemShow(go_mask);
+                textureItem.ActivityPuzzleItemShow(go_tile);
             }
 
             if (this.puzzleItemShowCoroutine != null)
@@ -321,7 +321,7 @@ namespace DigitalColoring
             this.isPuzzleItemShow = false;
         }
 
-        public void PuzzleItemCompletedPanelToShow(Transform puzzleItemGameObject)
+        public void PuzzleItemCompletedPanelToShow(Transform puzzleItemTransform)
         {
             if (!this.isImagesJsonLoaded || this.isPuzzleItemShow)
             {
@@ -329,7 +329,7 @@ namespace DigitalColoring
             }
 
             this.isPuzzleItemShow = true;
-            this.puzzleItemGameObject = puzzleItemGameObject.gameObject;
+            this.puzzleItemGameObject = puzzleItemTransform.gameObject;
 
             int receivedCount;
 
@@ -339,16 +339,16 @@ namespace DigitalColoring
             {
                 TextureItem textureItem = Dict_PuzzleTextureItem[List_PuzzleTextureInfoName[i]];
 
-                var go_mask = puzzleItemGameObject.transform.Find("mask").GetChild(i).gameObject;
+                var go_tile = puzzleItemTransform.transform.Find("mask").GetChild(i).gameObject;
 
                 // Covers are applied only while the event is running; otherwise every tile shows
                 // uncovered in the completed panel.
                 if (IsActivityPuzzle)
                 {
-                    go_mask.transform.Find("node_puzzle").gameObject.SetActive(i > receivedCount);
+                    go_tile.transform.Find("node_puzzle").gameObject.SetActive(i > receivedCount);
                 }
 
-                textureItem.PuzzleItemCompletedPanelToShow(go_mask);
+                textureItem.PuzzleItemCompletedPanelToShow(go_tile);
             }
 
             if (this.puzzleItemShowCoroutine != null)
@@ -390,19 +390,19 @@ namespace DigitalColoring
         /// <returns></returns>
         public bool IsCompleted()
         {
-            int num = 0;
+            int completedCount = 0;
             foreach (var textureItem in this.Dict_PuzzleTextureItem.Values)
             {
                 if (Historical(textureItem).IsCompleted())
                 {
-                    num++;
+                    completedCount++;
                 }
             }
 
             // Rounding down to a whole percent means "100%" is reached only when every tile is
             // completed; for example 99 of 100 tiles gives 99%. On an empty dictionary the
             // division is 0/0, giving NaN, so the text never equals "100%".
-            string progressText = $"{Mathf.FloorToInt((float)num / (float)this.Dict_PuzzleTextureItem.Count * 100)}%";
+            string progressText = $"{Mathf.FloorToInt((float)completedCount / this.Dict_PuzzleTextureItem.Count * 100)}%";
 
             return progressText.Equals("100%") ? true : false;
         }
@@ -414,16 +414,16 @@ namespace DigitalColoring
         /// <returns></returns>
         public bool IsCompleted(out string progress)
         {
-            int num = 0;
+            int completedCount = 0;
             foreach (var textureItem in this.Dict_PuzzleTextureItem.Values)
             {
                 if (Historical(textureItem).IsCompleted())
                 {
-                    num++;
+                    completedCount++;
                 }
             }
 
-            progress = $"{Mathf.FloorToInt((float)num / (float)this.Dict_PuzzleTextureItem.Count * 100)}%";
+            progress = $"{Mathf.FloorToInt((float)completedCount / this.Dict_PuzzleTextureItem.Count * 100)}%";
 
             return progress.Equals("100%") ? true : false;
         }

@@ -29,15 +29,15 @@ namespace DigitalColoring
 
 
                 // Parses #RRGGBB into an opaque colour; a shorter string throws.
-                Color32 c1 = new Color32(Convert.ToByte(Convert.ToInt32(tempLists[i].color.Substring(1, 2), 16)),
+                Color32 parsedColor = new Color32(Convert.ToByte(Convert.ToInt32(tempLists[i].color.Substring(1, 2), 16)),
                                         Convert.ToByte(Convert.ToInt32(tempLists[i].color.Substring(3, 2), 16)),
                                         Convert.ToByte(Convert.ToInt32(tempLists[i].color.Substring(5, 2), 16)),
                                         Convert.ToByte(255));
-                Color32 c2 = new Color32(Convert.ToByte(Convert.ToInt32(tempLists[i].colorFamily.Substring(1, 2), 16)),
+                Color32 parsedColorFamily = new Color32(Convert.ToByte(Convert.ToInt32(tempLists[i].colorFamily.Substring(1, 2), 16)),
                                         Convert.ToByte(Convert.ToInt32(tempLists[i].colorFamily.Substring(3, 2), 16)),
                                         Convert.ToByte(Convert.ToInt32(tempLists[i].colorFamily.Substring(5, 2), 16)),
                                         Convert.ToByte(255));
-                Part element = new Part(i, new Vec2(tempLists[i].X, tempLists[i].Y), c1, c2, tempLists[i].numberSize, tempLists[i].XMin, tempLists[i].XMax, tempLists[i].YMin, tempLists[i].YMax);
+                Part element = new Part(i, new Vec2(tempLists[i].X, tempLists[i].Y), parsedColor, parsedColorFamily, tempLists[i].numberSize, tempLists[i].XMin, tempLists[i].XMax, tempLists[i].YMin, tempLists[i].YMax);
 
                 PartsList.Add(element);
             }
@@ -269,17 +269,17 @@ namespace DigitalColoring
                     {
                         // The bits of index are spread over three 5-bit offsets, so each offset
                         // stays between 0 and 31.
-                        int a = ((index >> 12) & 1) * 16 + ((index >> 9) & 1) * 8 + ((index >> 6) & 1) * 4 + ((index >> 3) & 1) * 2 + (index & 1);
-                        int b = ((index >> 13) & 1) * 16 + ((index >> 10) & 1) * 8 + ((index >> 7) & 1) * 4 + ((index >> 4) & 1) * 2 + ((index >> 1) & 1);
-                        int c = ((index >> 14) & 1) * 16 + ((index >> 11) & 1) * 8 + ((index >> 8) & 1) * 4 + ((index >> 5) & 1) * 2 + ((index >> 2) & 1);
+                        int rOffset = ((index >> 12) & 1) * 16 + ((index >> 9) & 1) * 8 + ((index >> 6) & 1) * 4 + ((index >> 3) & 1) * 2 + (index & 1);
+                        int gOffset = ((index >> 13) & 1) * 16 + ((index >> 10) & 1) * 8 + ((index >> 7) & 1) * 4 + ((index >> 4) & 1) * 2 + ((index >> 1) & 1);
+                        int bOffset = ((index >> 14) & 1) * 16 + ((index >> 11) & 1) * 8 + ((index >> 8) & 1) * 4 + ((index >> 5) & 1) * 2 + ((index >> 2) & 1);
 
                         // Channels above 128 are shifted down and others up, so the shifted value
                         // stays between 0 and 255.
-                        byte r = (byte)(color32.r > 128 ? color32.r - a : color32.r + a);
-                        byte g = (byte)(color32.g > 128 ? color32.g - b : color32.g + b);
-                        byte bb = (byte)(color32.b > 128 ? color32.b - c : color32.b + c);
-                        byte aa = 255;
-                        lastColor = new Color32(r, g, bb, aa);
+                        byte r = (byte)(color32.r > 128 ? color32.r - rOffset : color32.r + rOffset);
+                        byte g = (byte)(color32.g > 128 ? color32.g - gOffset : color32.g + gOffset);
+                        byte b = (byte)(color32.b > 128 ? color32.b - bOffset : color32.b + bOffset);
+                        byte a = 255;
+                        lastColor = new Color32(r, g, b, a);
                         index++;
                     }
                     geo.Color = lastColor;
