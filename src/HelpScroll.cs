@@ -75,7 +75,7 @@ namespace DigitalColoring
             if (isSlide)
             {
                 // Page n sits at n/(pages-1) of the scroll range; with 5 pages, page 2 is at 0.5.
-                float target = (float)CurrentPage / (float)(content.childCount - 1);
+                float target = (float)CurrentPage / (content.childCount - 1);
                 // Each frame moves 10% of the remaining distance, so the motion slows as it nears
                 // the target.
                 horizontalNormalizedPosition = Mathf.Lerp(horizontalNormalizedPosition, target, 0.1f);

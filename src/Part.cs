@@ -197,8 +197,8 @@ namespace DigitalColoring
                 {
                     // Bit index is row times width plus column; with width 20, row 3 column 5 is
                     // bit 65.
-                    int p = j * PartWidth + i;
-                    if (!printBitArray.Get(p))
+                    int bitIndex = j * PartWidth + i;
+                    if (!printBitArray.Get(bitIndex))
                     {
                         continue;
                     }

@@ -46,8 +46,8 @@ public class Setting_panel : MonoBehaviour
     /// </summary>
     public void Vibrations()
     {
-        bool isvirb = PlayerPrefs.GetInt("Vibration") == 1 ? true : false;
-        if (isvirb)
+        bool isVibrationOn = PlayerPrefs.GetInt("Vibration") == 1 ? true : false;
+        if (isVibrationOn)
         {
             PlayerPrefs.SetInt("Vibration", 0);
             imagearray[0].sprite = Spritelist[0];
@@ -60,7 +60,7 @@ public class Setting_panel : MonoBehaviour
             Debug.Log("开启振动");
         }
 
-        Vibration = !isvirb;
+        Vibration = !isVibrationOn;
     }
 
 

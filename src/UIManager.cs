@@ -64,13 +64,13 @@ namespace DigitalColoring
                 Debug.Log("--------" + panelType.ToString());
                 // Prefabs must live under Resources/UIPanelPrefabs and be named exactly as the
                 // PanelType value.
-                var panelPrefabs = Resources.Load<BasePanel>(Path.Combine("UIPanelPrefabs", panelType.ToString()));
-                BasePanel panelPrefab = Object.Instantiate(panelPrefabs);
+                var panelPrefab = Resources.Load<BasePanel>(Path.Combine("UIPanelPrefabs", panelType.ToString()));
+                BasePanel panelInstance = Object.Instantiate(panelPrefab);
                 //把页面预设体设置为  canvas的子节点
-                panelPrefab.transform.SetParent(GameObject.Find("Canvas").transform, false);
-                panelPrefab.PanelInit(globalControl, this);
+                panelInstance.transform.SetParent(GameObject.Find("Canvas").transform, false);
+                panelInstance.PanelInit(globalControl, this);
 
-                uiPanelDict.Add(panelType, panelPrefab);
+                uiPanelDict.Add(panelType, panelInstance);
             }
 
             //把即将要显示的页面取出来入栈

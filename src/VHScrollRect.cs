@@ -52,14 +52,14 @@ namespace DigitalColoring
                             // Target position of a page as a normalised value: page divided by
                             // (pages minus 1). With 5 pages, page 2 maps to 0.5. A single child
                             // divides by zero.
-                            float slideitem = (CurrentPage * 1f) / ((content.childCount - 1) * 1f);
+                            float targetPosition = (CurrentPage * 1f) / ((content.childCount - 1) * 1f);
                             // Moves a tenth of the remaining distance each frame. Once within a
                             // tenth of one page step it snaps the rest of the way; with 5 pages
                             // that is 0.025. The button strip is kept in step.
-                            horizontalNormalizedPosition = Mathf.Lerp(horizontalNormalizedPosition, slideitem, 0.1f);
-                            if (Mathf.Abs(horizontalNormalizedPosition - slideitem) < ((1f / ((content.childCount - 1) * 1f))) / 10f)
+                            horizontalNormalizedPosition = Mathf.Lerp(horizontalNormalizedPosition, targetPosition, 0.1f);
+                            if (Mathf.Abs(horizontalNormalizedPosition - targetPosition) < ((1f / ((content.childCount - 1) * 1f))) / 10f)
                             {
-                                horizontalNormalizedPosition = slideitem;
+                                horizontalNormalizedPosition = targetPosition;
                                 isSlide = false;
                             }
                             btnScroll.horizontalNormalizedPosition = horizontalNormalizedPosition;
@@ -129,8 +129,8 @@ namespace DigitalColoring
             }
             else
             {
-                float slideitem = CurrentPage * 1f / ((content.childCount - 1) * 1f);
-                horizontalNormalizedPosition = slideitem;
+                float targetPosition = CurrentPage * 1f / ((content.childCount - 1) * 1f);
+                horizontalNormalizedPosition = targetPosition;
 
                 btnScroll.horizontalNormalizedPosition = horizontalNormalizedPosition;
                 isSlide = false;
@@ -215,12 +215,12 @@ namespace DigitalColoring
                     // the first and last page; shorter drags stay. With 5 pages the threshold is
                     // 0.05. The button click runs in every case. LateUpdate then slides only if
                     // isSlide is set elsewhere.
-                    float xy = horizontalNormalizedPosition - lastHorizontalNormalizedPosition;
-                    if (xy > 0 && Mathf.Abs(xy) >= ((1f / ((content.childCount - 1) * 1f)) / 5f))
+                    float dragDelta = horizontalNormalizedPosition - lastHorizontalNormalizedPosition;
+                    if (dragDelta > 0 && Mathf.Abs(dragDelta) >= ((1f / ((content.childCount - 1) * 1f)) / 5f))
                     {
                         CurrentPage = Mathf.Min(CurrentPage + 1, content.childCount - 1);
                     }
-                    else if (xy < 0 && Mathf.Abs(xy) >= ((1f / ((content.childCount - 1) * 1f)) / 5f))
+                    else if (dragDelta < 0 && Mathf.Abs(dragDelta) >= ((1f / ((content.childCount - 1) * 1f)) / 5f))
                     {
                         CurrentPage = Mathf.Max(CurrentPage - 1, 0);
                     }
