@@ -13,7 +13,7 @@ using Xunit;
 namespace DigitalColoring.Tests
 {
     /// <summary>
-    /// Jobs 12-18, the colouring screen, on Garden's plain (garden_01), colourful (garden_02) and
+    /// The colouring screen, on Garden's plain (garden_01), colourful (garden_02) and
     /// pure-vector (garden_03) pictures, then the rules they rest on.
     /// </summary>
     public class ColouringTests
@@ -75,7 +75,6 @@ namespace DigitalColoring.Tests
         static string Md5(string s) => string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(s)).Select(b => b.ToString("x2")));
         static string Saved(Game game, string kind, string name) => Path.Combine(game.DataPath, "Historical", kind, Md5($"{game.DataPath}/Historical/{kind}/{name}"));
 
-        // Job 12
         [Theory]
         [InlineData("garden_01", "1 1 2 3 2", 312, 762)]
         [InlineData("garden_02", "1 2 3 1", 512, 824)]
@@ -130,7 +129,6 @@ namespace DigitalColoring.Tests
             game.NoErrors();
         }
 
-        // Job 13
         [Theory]
         [InlineData("garden_01")]
         [InlineData("garden_03")]
@@ -151,7 +149,6 @@ namespace DigitalColoring.Tests
             game.NoErrors();
         }
 
-        // Job 14
         [Theory]
         [InlineData("garden_01", "20%")]
         [InlineData("garden_02", "25%")]
@@ -192,7 +189,6 @@ namespace DigitalColoring.Tests
             game.NoErrors();
         }
 
-        // Job 15
         [Fact]
         public void AHintSpendsOneAndZoomsTheBoardOntoAnUncolouredRegionOfTheSelectedColour()
         {
@@ -225,7 +221,6 @@ namespace DigitalColoring.Tests
             game.NoErrors();
         }
 
-        // Job 16
         [Fact]
         public void APinchZoomsAboutTheFingersMidpointAndADragPans()
         {
@@ -257,7 +252,6 @@ namespace DigitalColoring.Tests
             game.NoErrors();
         }
 
-        // Job 17
         [Theory]
         [InlineData("garden_01", "20%")]
         [InlineData("garden_02", "25%")]
@@ -318,7 +312,6 @@ namespace DigitalColoring.Tests
             game.NoErrors();
         }
 
-        // Job 18
         [Theory]
         [InlineData("garden_01", true)]
         [InlineData("garden_01", false)]
